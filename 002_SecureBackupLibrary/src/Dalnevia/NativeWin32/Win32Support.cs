@@ -1,0 +1,120 @@
+using System;
+using System.Runtime.InteropServices;
+
+
+
+namespace Dalnevia.NativeWin32
+{
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACCEL
+    {
+        public byte fVirt;
+        public short key;
+        public short cmd;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACCESS_ALLOWED_ACE
+    {
+        public ACE_HEADER Header;
+        public Int32 Mask;
+        public Int32 SidStart;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACCESS_DENIED_ACE
+    {
+        public ACE_HEADER Header;
+        public Int32 Mask;
+        public Int32 SidStart;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACE_HEADER
+    {
+        public byte AceType;
+        public byte AceFlags;
+        public Int32 AceSize;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACL
+    {
+        public byte AclRevision;
+        public byte Sbz1;
+        public Int16 AclSize;
+        public Int16 AceCount;
+        public Int16 Sbz2;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACL_REVISION_INFORMATION
+    {
+        public Int32 AclRevision;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct ACL_SIZE_INFORMATION
+    {
+        public Int32 AceCount;
+        public Int32 AclBytesInUse;
+        public Int32 AclBytesFree;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct BROWSEINFO
+    {
+        public IntPtr hwndOwner;
+        public Int32 pIDLRoot;
+        public Int32 pszDisplayName;
+        public Int32 lpszTitle;
+        public Int32 ulFlags;
+        public Int32 lpfnCallback;
+        public Int32 lParam;
+        public Int32 iImage;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct BY_HANDLE_FILE_INFORMATION
+    {
+        public Int32 dwFileAttributes;
+        public FILETIME ftCreationTime;
+        public FILETIME ftLastAccessTime;
+        public FILETIME ftLastWriteTime;
+        public Int32 dwVolumeSerialNumber;
+        public Int32 nFileSizeHigh;
+        public Int32 nFileSizeLow;
+        public Int32 nNumberOfLinks;
+        public Int32 nFileIndexHigh;
+        public Int32 nFileIndexLow;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct CBTACTIVATESTRUCT
+    {
+        public Int32 fMouse;
+        public IntPtr hwndActive;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct CBT_CREATEWND
+    {
+        public CREATESTRUCT lpcs;
+        public IntPtr hwndInsertAfter;
+    }
+
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct CHAR_INFO
+    {
+        public Int16 Char;
+        public Int16 Attributes;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct CLIENTCREATESTRUCT
+    {
+        public IntPtr hWindowMenu;
+        public Int32 idFirstChild;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct COMMCONFIG
+    {
+        public Int32 dwSize;
+        public Int16 wVersion;
+        public Int16 wReserved;
+        public DCB dcbx;
+        public Int32 dwProviderSubType;
+        public Int32 dwProviderOffset;
+        public Int32 dwProviderSize;
+        public byte wcProviderData;
+    }
+}
