@@ -133,7 +133,7 @@ namespace SecureBackupService
 						{
 							// crea un nuovo log 
 							SecureBackupLibrary.Log log = new SecureBackupLibrary.Log();
-							log.Detail = SecureBackupLibrary.ELogLevel_Detail.Secondary;
+							log.Detail = SecureBackupLibrary.ELogLevel_Detail.Detail;
 							log.Level = SecureBackupLibrary.ELogLevel_Level.Warning;
 							log.Description = "Il task in corso '" + t["Description"].Value + "' è stato abortito per far eseguire la successiva pianificazione.";
 							
@@ -164,8 +164,8 @@ namespace SecureBackupService
 							{
 								// crea un nuovo log 
 								log = new SecureBackupLibrary.Log();
-								log.Detail = SecureBackupLibrary.ELogLevel_Detail.Secondary;
-								log.Level = SecureBackupLibrary.ELogLevel_Level.Error;
+								log.Detail = SecureBackupLibrary.ELogLevel_Detail.Detail;
+								log.Level = SecureBackupLibrary.ELogLevel_Level.Critical;
 								log.Description = "Non è stato possibile abortire il task '" + t["Description"].Value + "'";
 								// inserisce il task in stato di abort nella lista da inserire nel log
 								runningTasks[i].LogList.Add(log);
@@ -476,16 +476,16 @@ namespace SecureBackupService
 	                            {
 	                                string level = ((ObjectWithParameters)t)["LogLevelForRunningTask"].Value;
 	                                SecureBackupLibrary.Log log = new SecureBackupLibrary.Log();
-	                                log.Detail = SecureBackupLibrary.ELogLevel_Detail.Secondary;
+	                                log.Detail = SecureBackupLibrary.ELogLevel_Detail.Detail;
 									// LogLevelForRunningTask is compared with the enum's integer
 									// text. Anything other than Important or Warning falls back to
 									// Error.
-									if (level == ""+(int)SecureBackupLibrary.ELogLevel_Level.Important)
-										log.Level = SecureBackupLibrary.ELogLevel_Level.Important;
+									if (level == ""+(int)SecureBackupLibrary.ELogLevel_Level.Normal)
+										log.Level = SecureBackupLibrary.ELogLevel_Level.Normal;
 									else if (level == ""+(int)SecureBackupLibrary.ELogLevel_Level.Warning)
 										log.Level = SecureBackupLibrary.ELogLevel_Level.Warning;
 									else
-	                                	log.Level = SecureBackupLibrary.ELogLevel_Level.Error;
+	                                	log.Level = SecureBackupLibrary.ELogLevel_Level.Critical;
 	                                log.Description = "Impossibile avviare nuovamente il task pianificato '" + t["Description"].Value + "' perchè questo task è ancora in esecuzione.";
 	                                alreadyRunningTask.LogList.Add(log);
 									try

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Reflection;
 using System.IO;
-using Dalnevia.CommonForms;
 using Dalnevia.Collections.Generic;
 using System.ComponentModel;
 

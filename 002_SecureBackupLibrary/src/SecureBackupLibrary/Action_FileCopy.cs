@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.IO;
 using Dalnevia;
 using Dalnevia.Collections.Generic;
-using Dalnevia.Sys.Diagnostics;
-using Dalnevia.Sys.Diagnostics.Detail;
 
 namespace SecureBackupLibrary
 {
@@ -126,7 +124,7 @@ namespace SecureBackupLibrary
             Parameters.Add(new Parameter(this, EParameterType.Boolean, PARAM_RECURSIVE, "Includi le sottocartelle", "1", true, ""));
             // An empty default is used here. "-1" in the enum means the archive flag is not
             // considered when selecting files.
-            Parameters.Add(new Parameter_FileFlag(this, EParameterType.FileFlag, PARAM_FILE_FILTER_ARCHIVE_FLAG, "Flag 'Archivio' del file", "", true
+            Parameters.Add(new Parameter_FileFlag(this, EParameterType.Enum, PARAM_FILE_FILTER_ARCHIVE_FLAG, "Flag 'Archivio' del file", "", true
                 , "class:Avanzata"
                     + "|enum:-1:Non considerare"
                     + "|enum:1:" + FileSupport.ToString(EFileFlag.Checked)
@@ -134,7 +132,7 @@ namespace SecureBackupLibrary
             ));
             // "-1" is the default here, so the source archive flag is left alone unless it is
             // configured.
-            Parameters.Add(new Parameter_FileFlag(this, EParameterType.FileFlag, PARAM_FILE_OLDFILE_ARCHIVE_FLAG, "Nuovo flag 'Archivio' del file", "-1", true
+            Parameters.Add(new Parameter_FileFlag(this, EParameterType.Enum, PARAM_FILE_OLDFILE_ARCHIVE_FLAG, "Nuovo flag 'Archivio' del file", "-1", true
                 , "class:Avanzata|" + Parameter.OPTIONAL_PARAM__BREAKFLOW
                     + "|enum:-1:Lascia inalterato"
                     + "|enum:1:" + FileSupport.ToString(EFileFlag.Checked)
@@ -170,7 +168,7 @@ namespace SecureBackupLibrary
             Parameters.Add(new Parameter(this, EParameterType.Boolean, PARAM_OVERWRITE, "Sovrascrivi sempre", "1", true, "class:Avanzata|tooltip:Se il file a destinazione ha la stessa data e dimensione si puo' non sovrascrivere"));
             // The read-only default "0" clears the flag on copies. "-1" keeps the attribute as the
             // copy produced it.
-            Parameters.Add(new Parameter_FileFlag(this, EParameterType.FileFlag, PARAM_FILE_NEWFILE_READONLY_FLAG, "Flag 'Sola lettura' a destinaz.", "0", true
+            Parameters.Add(new Parameter_FileFlag(this, EParameterType.Enum, PARAM_FILE_NEWFILE_READONLY_FLAG, "Flag 'Sola lettura' a destinaz.", "0", true
                 , "class:Avanzata"
                     + "|enum:-1:Uguale a originale"
                     + "|enum:1:" + FileSupport.ToString(EFileFlag.Checked)

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
 using Dalnevia.Collections.Generic;
-using Dalnevia.Type;
-using Dalnevia.Collections.Specialized;
 
 namespace SecureBackupLibrary
 {
@@ -88,11 +86,11 @@ namespace SecureBackupLibrary
 
             Parameters.Add(
                 new Parameter_FileFlag(this,
-                EParameterType.FileFlag,
+                EParameterType.Enum,
                 PARAM_FILE_FILTER_ARCHIVE_FLAG, "Flag 'Archivio' del file", "", true,
                 "class:Avanzata" +
                 "|" + Parameter.OPTIONAL_PARAM__BREAKFLOW +
-                "|enum:" + (int)EFileFlag.Undefined + ":Non considerare" +
+                "|enum:" + (int)EFileFlag.DontUse + ":Non considerare" +
                 "|enum:" + (int)EFileFlag.Checked + ":" + FileSupport.ToString(EFileFlag.Checked) +
                 "|enum:" + (int)EFileFlag.Unchecked + ":" + FileSupport.ToString(EFileFlag.Unchecked)
                 )

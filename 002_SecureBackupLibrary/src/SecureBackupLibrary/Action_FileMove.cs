@@ -3,7 +3,6 @@ using System.IO;
 using System.ComponentModel;
 using Dalnevia;
 using Dalnevia.Collections.Generic;
-using Dalnevia.SecureBackup;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace SecureBackupLibrary {

@@ -6,7 +6,6 @@ using System.IO;
 
 using Dalnevia.Collections.Generic;
 using Dalnevia.Net.Mail;
-using Dalnevia.Net.FTP;
 using Dalnevia.Security.SFK;
 
 namespace SecureBackupLibrary

@@ -32,7 +32,7 @@ namespace SecureBackupLibrary
 			: base(parent)
 		{
 			Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_PROCESS_NAME, "Nome del processo (es: 'service1.exe' o 'service1')", "", true, Parameter.OPTIONAL_PARAM__BREAKFLOW));
-			Parameters.Add(new Parameter(this, EParameterType.Enumerator, PARAM_CHECKMODE, "Controllo risultato (altrimenti: log 'Normale' e salta 0 azioni)", "", true,
+			Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_CHECKMODE, "Controllo risultato (altrimenti: log 'Normale' e salta 0 azioni)", "", true,
 				Parameter.OPTIONAL_PARAM__WIDTH + ":300|" +
 				Parameter.OPTIONAL_PARAM__ENUM + ":" + CHECKMODE_EXIST + ":Se il processo esiste|" +
 				Parameter.OPTIONAL_PARAM__ENUM + ":" + CHECKMODE_EXIST_USERIS + ":Se il processo esiste e l'utente esecutore è...|" +
@@ -42,13 +42,13 @@ namespace SecureBackupLibrary
 			Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_USERNAME, "Nome utente", "", true,
 				Parameter.OPTIONAL_PARAM__WIDTH + ":300|"));
 
-			Parameters.Add(new Parameter(this, EParameterType.Enumerator, PARAM_LOGLEVEL, "Genera log", "", true,
+			Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_LOGLEVEL, "Genera log", "", true,
 				Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Normal + ":" + Log.ToString(ELogLevel_Level.Normal) + "|" +
 				Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Warning + ":" + Log.ToString(ELogLevel_Level.Warning) + "|" +
 				Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Critical + ":" + Log.ToString(ELogLevel_Level.Critical)
 				));
 
-			Parameters.Add(new Parameter(this, EParameterType.Number, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "", true,
+			Parameters.Add(new Parameter(this, EParameterType.Numeric, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "", true,
 				Parameter.OPTIONAL_PARAM__WIDTH + ":100|" +
 				Parameter.OPTIONAL_PARAM__MIN + ":0|" +
 				Parameter.OPTIONAL_PARAM__UNIT + ":" + RESULT_FOR_JUMP_END));

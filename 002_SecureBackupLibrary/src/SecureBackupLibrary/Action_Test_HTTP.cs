@@ -8,7 +8,6 @@ using System.ComponentModel;
 using System.Security.Cryptography;
 using Dalnevia;
 using Dalnevia.Collections.Generic;
-using Dalnevia.SecureBackup;
 
 namespace SecureBackupLibrary {
     /// <summary>
@@ -49,7 +48,7 @@ namespace SecureBackupLibrary {
             Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_KEYS, "Parole chiave (operatori: and or not * + ! - ) es: [[key A] and not [key B]] or [key 1] -> ('key A' e non 'key B') oppure 'key 1'", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":600|" + Parameter.OPTIONAL_PARAM__MULTILINE + "|" + Parameter.OPTIONAL_PARAM__HEIGHT + ":100|" + Parameter.OPTIONAL_PARAM__BREAKFLOW));
             Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_CHECKMODE, "Controllo risultato (altrimenti: log 'Normale' e salta 0 azioni)", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":300|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_NoKeys + ":Non controllare il risultato:|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_KeysOk + ":Se le parole chiave sono confermate:|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_KeysKo + ":Se le parole chiave NON sono confermate:"));
             Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_LOGLEVEL, "Genera log", "", true, Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Normal + ":" + Log.ToString(ELogLevel_Level.Normal) + "|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Warning + ":" + Log.ToString(ELogLevel_Level.Warning) + "|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Critical + ":" + Log.ToString(ELogLevel_Level.Critical)));
-            Parameters.Add(new Parameter(this, EParameterType.Number, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":100|" + Parameter.OPTIONAL_PARAM__MIN + ":0|" + Parameter.OPTIONAL_PARAM__UNIT + ":azioni"));
+            Parameters.Add(new Parameter(this, EParameterType.Numeric, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":100|" + Parameter.OPTIONAL_PARAM__MIN + ":0|" + Parameter.OPTIONAL_PARAM__UNIT + ":azioni"));
             this[PARAM_CHECKMODE].ControllerValueChanged += new ParameterEventHandler(PARAM_CHECKMODE_ControllerValueChanged);
         }
         

@@ -34,7 +34,7 @@ namespace SecureBackupLibrary
         {
             Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_REMOTEPC, "Nome o indirizzo PC remoto", "",
                 true, ""));
-            Parameters.Add(new Parameter(this, EParameterType.Int, PARAM_TIME, "Latenza soglia", "",
+            Parameters.Add(new Parameter(this, EParameterType.Numeric, PARAM_TIME, "Latenza soglia", "",
                 true, 
                 Parameter.OPTIONAL_PARAM__WIDTH + ":100|" +
                 Parameter.OPTIONAL_PARAM__MIN + ":0|" +
@@ -53,7 +53,7 @@ namespace SecureBackupLibrary
                 "enum:" + (int)ELogLevel_Level.Warning + ":" + Log.ToString(ELogLevel_Level.Warning) + "|" +
                 "enum:" + (int)ELogLevel_Level.Critical + ":" + Log.ToString(ELogLevel_Level.Critical)
                 ));
-            Parameters.Add(new Parameter(this, EParameterType.Int, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "",
+            Parameters.Add(new Parameter(this, EParameterType.Numeric, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "",
                 true,
                 Parameter.OPTIONAL_PARAM__WIDTH + ":100|" +
                 Parameter.OPTIONAL_PARAM__MIN + ":0|" +

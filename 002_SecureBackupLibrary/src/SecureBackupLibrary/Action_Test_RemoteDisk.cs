@@ -37,13 +37,13 @@ namespace SecureBackupLibrary
                 true, Parameter.OPTIONAL_PARAM__WIDTH + ":300"));
             Parameters.Add(new Parameter(this, EParameterType.Numeric, PARAM_FREE_SPACE_WARNING, "Soglia", "20",
                 true, Parameter.OPTIONAL_PARAM__WIDTH + ":80"));
-            Parameters.Add(new Parameter(this, EParameterType.List, PARAM_FREE_SPACE_WARNING_UM, "", PARAM_FREE_SPACE_WARNING_UM__Value_Percent,
+            Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_FREE_SPACE_WARNING_UM, "", PARAM_FREE_SPACE_WARNING_UM__Value_Percent,
                 true, Parameter.OPTIONAL_PARAM__WIDTH + ":60|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_FREE_SPACE_WARNING_UM__Value_Percent + ":%|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_FREE_SPACE_WARNING_UM__Value_GB + ":GB|" + Parameter.OPTIONAL_PARAM__BREAKFLOW));
             // The description notes that when the condition is false the log stays Normal and no
             // actions are skipped; Execute sets jump to 0 in that case.
-            Parameters.Add(new Parameter(this, EParameterType.List, PARAM_CHECKMODE, "Controllo risultato (altrimenti: log 'Normale' e salta 0 azioni)", PARAM_CHECKMODE__Value_LessThan,
+            Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_CHECKMODE, "Controllo risultato (altrimenti: log 'Normale' e salta 0 azioni)", PARAM_CHECKMODE__Value_LessThan,
                 true, Parameter.OPTIONAL_PARAM__WIDTH + ":300|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_LessThan + ":Se lo spazio libero è minore della soglia:|" +  Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_GreaterThan + ":Se lo spazio libero è maggiore della soglia:"));
-            Parameters.Add(new Parameter(this, EParameterType.List, PARAM_LOGLEVEL, "Genera log", ((int)ELogLevel_Level.Critical).ToString(),
+            Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_LOGLEVEL, "Genera log", ((int)ELogLevel_Level.Critical).ToString(),
                 true, Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Normal + ":" + Log.ToString(ELogLevel_Level.Normal) + "|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Warning + ":" + Log.ToString(ELogLevel_Level.Warning) + "|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + (int)ELogLevel_Level.Critical + ":" + Log.ToString(ELogLevel_Level.Critical)));
             Parameters.Add(new Parameter(this, EParameterType.Numeric, PARAM_JUMPNEXTACTIONS, "Salta le prossime", "",
                 true, Parameter.OPTIONAL_PARAM__WIDTH + ":100|" + Parameter.OPTIONAL_PARAM__MIN + ":0|" +  Parameter.OPTIONAL_PARAM__UNIT + ":azioni"));

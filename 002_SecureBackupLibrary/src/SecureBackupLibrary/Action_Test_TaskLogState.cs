@@ -31,13 +31,13 @@ namespace SecureBackupLibrary
         {
             // Options are stored as the level's integer, with labels taken from Log.ToString.
             Parameters.Add( 
-                new Parameter(this, EParameterType.Enum_Enum, Action_Test_TaskLogState.PARAM_LOGLEVEL, "Se lo stato del task è", "", true,
+                new Parameter(this, EParameterType.Enum, Action_Test_TaskLogState.PARAM_LOGLEVEL, "Se lo stato del task è", "", true,
                     "enum:" + (int)ELogLevel_Level.Normal + ":" + Log.ToString(ELogLevel_Level.Normal) +
                     "|enum:" + (int)ELogLevel_Level.Warning + ":" + Log.ToString(ELogLevel_Level.Warning) +
                     "|enum:" + (int)ELogLevel_Level.Critical + ":" + Log.ToString(ELogLevel_Level.Critical) ) );
             // A minimum of 0 keeps the count non-negative.
             Parameters.Add( 
-                new Parameter(this, EParameterType.Integer, Action_Test_TaskLogState.PARAM_JUMPNEXTACTIONS, "Salta le prossime", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":100|" + Parameter.OPTIONAL_PARAM__MIN + ":0|" + Parameter.OPTIONAL_PARAM__UNIT + ":azioni") );
+                new Parameter(this, EParameterType.Numeric, Action_Test_TaskLogState.PARAM_JUMPNEXTACTIONS, "Salta le prossime", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":100|" + Parameter.OPTIONAL_PARAM__MIN + ":0|" + Parameter.OPTIONAL_PARAM__UNIT + ":azioni") );
         }
 
         #endregion

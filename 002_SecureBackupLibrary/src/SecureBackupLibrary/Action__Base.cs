@@ -67,7 +67,7 @@ namespace SecureBackupLibrary
 
 
 
-        protected static void CreateFullActionTypesList()
+        public static void CreateFullActionTypesList()
         {
             if (FullActionTypesList == null)
             {   //inizializzo la lista full delle azioni che posso svolgere e ottengo i parametri

@@ -105,10 +105,5 @@ namespace SecureBackupLibrary
 	#endregion
 
 
-    #region Public delegates
-
-    public delegate void ParameterEventHandler(object sender, ParameterEventArgs e);
-	
-	#endregion
 
 }

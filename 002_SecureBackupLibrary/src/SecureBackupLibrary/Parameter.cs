@@ -4,6 +4,7 @@ using System.Xml;
 using Dalnevia.Collections.Generic;
 using System.Windows.Forms;
 using System.Reflection;
+using Dalnevia;
 using Dalnevia.Security.SFK;
 
 namespace SecureBackupLibrary

@@ -3,7 +3,6 @@ using System.Xml;
 using System.Windows.Forms;
 
 using Dalnevia;
-using Dalnevia.Windows;
 using Dalnevia.Collections.Generic;
 
 namespace SecureBackupLibrary

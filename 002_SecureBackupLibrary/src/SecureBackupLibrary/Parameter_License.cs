@@ -549,6 +549,10 @@ namespace SecureBackupLibrary
             : base(parent, type, key, description, defaultValue, visible, optionalAttributes)
         {
         }
+        public Parameter_License(ObjectWithParameters parent, EParameterType type)
+            : this(parent, type, "", "", "", false, "")
+        {
+        }
 
         private string[] GetValues()
         {

@@ -1,4 +1,3 @@
-using Dalnevia.Collections.Specialized;
 using System.Xml;
 
 

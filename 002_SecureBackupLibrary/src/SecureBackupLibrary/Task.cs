@@ -235,12 +235,12 @@ namespace SecureBackupLibrary
             Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_DESCRIPTION, "Descrizione del Task", "", true, "class:Semplice|class:Avanzata"));
             Parameters.Add(new Parameter(this, EParameterType.Boolean, PARAM_ACTIVE, "Task attivo", "1", true, Parameter.OPTIONAL_PARAM__BREAKFLOW));
 
-            Parameters.Add(new Parameter(this, EParameterType.ComboBox, PARAM_ABORT_OLD_RUNNING_TASK, "Se è già in esecuzione", "0", true, "class:Avanzata|"
+            Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_ABORT_OLD_RUNNING_TASK, "Se è già in esecuzione", "0", true, "class:Avanzata|"
                 + Parameter.OPTIONAL_PARAM__ENUM + ":0:Non eseguire il nuovo|"
                 + Parameter.OPTIONAL_PARAM__ENUM + ":1:Termina il vecchio task"
                 ));
 
-            Parameters.Add(new Parameter(this, EParameterType.ComboBox, PARAM_LOGLEVEL, "Livello log se in esecuzione", "",
+            Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_LOGLEVEL, "Livello log se in esecuzione", "",
                 true
                 , "class:Avanzata|"
                 + Parameter.OPTIONAL_PARAM__ENUM + ":0:" + Log.ToString(ELogLevel_Level.Normal) + "|"
@@ -248,7 +248,7 @@ namespace SecureBackupLibrary
                 + Parameter.OPTIONAL_PARAM__ENUM + ":2:" + Log.ToString(ELogLevel_Level.Critical)
                 ));
 
-            Parameters.Add(new Parameter_DateTime(this, EParameterType.ComboBox, PARAM_LIMIT_MODE, "Limita velocità", "",
+            Parameters.Add(new Parameter_DateTime(this, EParameterType.Enum, PARAM_LIMIT_MODE, "Limita velocità", "",
                 true
                 , "class:Avanzata|"//solo in classe avanzata
                 + Parameter.OPTIONAL_PARAM__ENUM + ":0:Non limitare|"

@@ -42,7 +42,7 @@ namespace SecureBackupLibrary
 
 			Parameters.Add(new Parameter_Service(this, EParameterType.Service, PARAM_SERVICE, "Agente", "", true, ""));
 			Parameters.Add(new Parameter_License(this, EParameterType.License, PARAM_LICENSE, "Licenza d'uso", "", true, Parameter.OPTIONAL_PARAM__BREAKFLOW));
-			Parameters.Add(new Parameter_FileManagerType(this, EParameterType.FileManagerType, PARAM_FILE_MANAGER, "Gestore files", FileManagerType.Win32, true,
+			Parameters.Add(new Parameter_FileManagerType(this, EParameterType.Enum, PARAM_FILE_MANAGER, "Gestore files", FileManagerType.Win32, true,
 				Parameter.OPTIONAL_PARAM__WIDTH + ":250|"
 				+ Parameter.OPTIONAL_PARAM__ENUM + ":" + "0" + ":Win32 - Per file più lunghi di 260 caratteri|"
 				+ Parameter.OPTIONAL_PARAM__ENUM + ":" + "1" + ":.NET - Gestione managed più sicura"

@@ -117,4 +117,55 @@ namespace Dalnevia.NativeWin32
         public Int32 dwProviderSize;
         public byte wcProviderData;
     }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct CREATESTRUCT
+    {
+        public IntPtr lpCreateParams;
+        public IntPtr hInstance;
+        public IntPtr hMenu;
+        public IntPtr hwndParent;
+        public Int32 cy;
+        public Int32 cx;
+        public Int32 y;
+        public Int32 x;
+        public Int32 style;
+        public IntPtr lpszName;
+        public IntPtr lpszClass;
+        public Int32 dwExStyle;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
+    public struct DCB
+    {
+        public Int32 DCBlength;
+        public Int32 BaudRate;
+        public Int32 fBitFields;
+        public Int16 wReserved;
+        public Int16 XonLim;
+        public Int16 XoffLim;
+        public byte ByteSize;
+        public byte Parity;
+        public byte StopBits;
+        public byte XonChar;
+        public byte XoffChar;
+        public byte ErrorChar;
+        public byte EofChar;
+        public byte EvtChar;
+        public Int16 wReserved1;
+    }
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+    public struct WIN32_FIND_DATA
+    {
+        public Int32 dwFileAttributes;
+        public FILETIME ftCreationTime;
+        public FILETIME ftLastAccessTime;
+        public FILETIME ftLastWriteTime;
+        public UInt32 nFileSizeHigh;
+        public UInt32 nFileSizeLow;
+        public Int32 dwReserved0;
+        public Int32 dwReserved1;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+        public string cFileName;
+        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 14)]
+        public string cAlternate;
+    }
 }
