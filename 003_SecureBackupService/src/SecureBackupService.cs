@@ -52,9 +52,8 @@ namespace SecureBackupService
             this.AutoLog = true;
             this.CanPauseAndContinue = false;
 
-            // CodeBase is a URI. Substring(6) drops the leading "file:\" that GetDirectoryName
-            // leaves, which yields a local path like "C:\dir".
-            STARTUP_PATH = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+            // CodeBase is a URI: its LocalPath is the service's own file, such as "C:\dir\x.exe".
+            STARTUP_PATH = System.IO.Path.GetDirectoryName(new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             if (!STARTUP_PATH.EndsWith(""+System.IO.Path.DirectorySeparatorChar)) STARTUP_PATH += System.IO.Path.DirectorySeparatorChar;
             CONFIG_FULL_FILENAME = STARTUP_PATH + CONFIG_FILENAME;
             // Imposta la directory di lavoro, che in questa fase per un SERVIZIO è Windows...

@@ -124,7 +124,7 @@ namespace SecureBackupUpdater {
 
 			//New version found :-)
 			//Prepare updater folder
-			DirectoryInfo diPath = new FileInfo(Process.GetCurrentProcess().MainModule.FileName).Directory;
+			DirectoryInfo diPath = new FileInfo(typeof(Program).Assembly.Location).Directory;
 			DirectoryInfo diUpdater = new DirectoryInfo(Path.Combine(diPath.FullName, "update"));
 
 
@@ -256,7 +256,7 @@ namespace SecureBackupUpdater {
 				try {
 					AddLog_WriteLine("");
 					AddLog_WriteLine("Setup");
-					DirectoryInfo diPath = new FileInfo(Process.GetCurrentProcess().MainModule.FileName).Directory;
+					DirectoryInfo diPath = new FileInfo(typeof(Program).Assembly.Location).Directory;
 					DirectoryInfo diUpdater = new DirectoryInfo(Path.Combine(diPath.FullName, "update"));
 					FileInfo[] fiUpdater = diUpdater.GetFiles();
 					for (int i = 0; i < fiUpdater.Length; i++) {
@@ -327,7 +327,7 @@ namespace SecureBackupUpdater {
 					if (args[0] == "from_gui") {
 						AddLog_WriteLine("");
 						AddLog_WriteLine("Program called from GUI");
-						DirectoryInfo diPath = new FileInfo(Process.GetCurrentProcess().MainModule.FileName).Directory;
+						DirectoryInfo diPath = new FileInfo(typeof(Program).Assembly.Location).Directory;
 						FileInfo fiSecureBackupGUI = new FileInfo(Path.Combine(diPath.FullName, "SecureBackup.exe"));
 						if (fiSecureBackupGUI.Exists) {
 							AddLog_WriteLine("Re-launch GUI (SecureBackup.exe --updater-" + (int)risultatoFinale + ")");

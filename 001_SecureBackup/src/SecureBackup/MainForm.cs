@@ -825,12 +825,13 @@ namespace SecureBackup
                                     for (int i = 0; i < vss.Length; i++) int.TryParse(vss[i], out vi[i]);
 
                                     // Components are compared pairwise only up to the shorter of
-                                    // the two versions. The first component where the online value
-                                    // is greater shows the label. For example, product 1.2.3
-                                    // against online 1.3.0: index 0 is equal, index 1 has 3 > 2,
-                                    // so the label shows "1.3.0".
+                                    // the two versions. The first component that differs decides:
+                                    // greater online shows the label, smaller stops. For example,
+                                    // product 1.2.3 against online 1.3.0: index 0 is equal, index 1
+                                    // has 3 > 2, so the label shows "1.3.0".
                                     for (int i = 0; i < vi.Length && i < pv.Length; i++)
                                     {
+                                        if (vi[i] < pv[i]) break;
                                         if (vi[i] > pv[i])
                                         {
                                             this.lblNewVersion.Text = "Disponibile la versione " + v + "! CLICK per aggiornare";

@@ -417,7 +417,7 @@ namespace SecureBackupLibrary
                     }
                     if (temporaryPath == "")
                     {
-                        temporaryPath = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase;
+                        temporaryPath = new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath;
                         temporaryPath = temporaryPath.Replace("file:///", "");
                         temporaryPath = temporaryPath.Replace("file://", "");
                         temporaryPath = temporaryPath.Replace(System.IO.Path.AltDirectorySeparatorChar, System.IO.Path.DirectorySeparatorChar);

@@ -27,7 +27,7 @@ namespace SecureBackupLibrary
 
         private void ParameterController_Service_Load(object sender, EventArgs e)
         {
-            STARTUP_PATH = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+            STARTUP_PATH = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath);
             // A trailing separator is required because the tool paths below are built by plain
             // concatenation.
             if (!STARTUP_PATH.EndsWith("" + Path.DirectorySeparatorChar))
