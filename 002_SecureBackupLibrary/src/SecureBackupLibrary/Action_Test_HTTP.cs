@@ -178,6 +178,7 @@ namespace SecureBackupLibrary {
                 // The page and, further on, the keys are both lowercased, so the key match ignores
                 // case.
                 rawPage = reader.ReadToEnd().ToLower();
+                reader.Close(); responseStream.Close(); response.Close();
                 log = new Log();
                 log.Level = ELogLevel_Level.Normal;
                 log.Detail = ELogLevel_Detail.Detail;
