@@ -6,7 +6,7 @@ dotnet build tests/SecureBackup.Tests.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export no_proxy=127.0.0.1,localhost
 set +e
-xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" tests/bin/Debug/net48/SecureBackup.Tests.dll -noshadow "$@" | tee /tmp/secure-backup-tests.log
+xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" tests/bin/Debug/net48/SecureBackup.Tests.dll -noshadow -noappdomain "$@" | tee /tmp/secure-backup-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 # The closing line CI reads: "N passed, N failed" from xunit's summary.
