@@ -5,6 +5,8 @@ cd "$(dirname "$0")"
 dotnet build tests/SecureBackup.Tests.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 export no_proxy=127.0.0.1,localhost
+# Actions run commands through cmd.exe: the stand-in in stubs/.
+export PATH="$PWD/stubs:$PATH"
 set +e
 xvfb-run -a -s "-screen 0 1024x768x24" mono "$runner" tests/bin/Debug/net48/SecureBackup.Tests.dll -noshadow -noappdomain "$@" | tee /tmp/secure-backup-tests.log
 rc=${PIPESTATUS[0]}

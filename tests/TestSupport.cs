@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Threading;
 using SecureBackupLibrary;
 
+// Tests share the process's current folder (the programs read settings.xml from it): one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace SecureBackup.Tests
 {
     /// <summary>
@@ -18,6 +21,18 @@ namespace SecureBackup.Tests
             string dir = Path.Combine(Path.GetTempPath(), "sbtest_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        public static object Call(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        public static object Field(object target, string field, object value = null)
+        {
+            FieldInfo info = target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static);
+            if (value != null) info.SetValue(target, value);
+            return info.GetValue(target);
         }
 
         public static Task NewTask(TaskSet set, string description, params Action__Base[] actions)
@@ -37,7 +52,7 @@ namespace SecureBackup.Tests
         }
 
         /// <summary>Runs the task's actions through Execute_Next, as Task.Execute does after the licence.</summary>
-        public static void RunChain(Task task)
+        public static void RunChain(Task task, bool wait = true)
         {
             const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
             BackgroundWorker bw = (BackgroundWorker)typeof(Task).GetField("bw", flags).GetValue(task);
@@ -48,6 +63,7 @@ namespace SecureBackup.Tests
             task.Aborted = false;
             task.LogList.Clear();
             next.Invoke(task, new object[] { null, null });
+            if (!wait) return;
             DateTime limit = DateTime.Now.AddSeconds(120);
             while (task.ExecuteInProgress() && DateTime.Now < limit) Thread.Sleep(20);
         }
