@@ -23,6 +23,32 @@ namespace SecureBackup.Tests
             return dir;
         }
 
+        /// <summary>The repository's folder (stubs/ and the built programs are found from it).</summary>
+        public static string RepoRoot()
+        {
+            string d = Path.GetDirectoryName(typeof(TestSupport).Assembly.Location);
+            while (!Directory.Exists(Path.Combine(d, "stubs"))) d = Path.GetDirectoryName(d.TrimEnd(Path.DirectorySeparatorChar));
+            return d;
+        }
+
+        /// <summary>Starts the update and licence server stub on a free port, serving the zips of a folder.</summary>
+        public static System.Diagnostics.Process StartServerStub(string zipFolder, out int port)
+        {
+            System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start();
+            port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            var psi = new System.Diagnostics.ProcessStartInfo("/usr/bin/python3", "\"" + Path.Combine(RepoRoot(), "stubs", "update_server.py") + "\" " + port + " \"" + zipFolder + "\"");
+            psi.UseShellExecute = false;
+            var server = System.Diagnostics.Process.Start(psi);
+            for (int i = 0; i < 50; i++)
+            {
+                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", port)) break; }
+                catch { Thread.Sleep(100); }
+            }
+            return server;
+        }
+
         public static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
