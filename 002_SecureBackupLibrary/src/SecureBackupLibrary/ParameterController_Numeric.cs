@@ -115,8 +115,13 @@ namespace SecureBackupLibrary
             // The unit panel is shown only when a non-blank unit text exists, so the value box
             // takes the full width otherwise.
             splitContainer.Panel2Collapsed =  ( lblMeasure.Text.Trim()=="");
-            // Showing the unit panel leaves the splitter at 0 under Mono: the box keeps the width left of the unit.
-            if (!splitContainer.Panel2Collapsed) splitContainer.SplitterDistance = Math.Max(splitContainer.Width - lblMeasure.PreferredWidth - splitContainer.SplitterWidth - 4, 0);
+            // Showing the unit panel leaves the splitter at 0 under Mono, and the anchored box with
+            // no width: the box gets back the width left of the unit.
+            if (!splitContainer.Panel2Collapsed)
+            {
+                splitContainer.SplitterDistance = Math.Max(splitContainer.Width - lblMeasure.PreferredWidth - splitContainer.SplitterWidth - 4, 0);
+                numValue.Width = Math.Max(splitContainer.Panel1.Width - 2 * numValue.Left, 0);
+            }
 
         }
 

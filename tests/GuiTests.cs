@@ -1,0 +1,214 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using SecureBackupLibrary;
+using Xunit;
+
+namespace SecureBackup.Tests
+{
+    /// <summary>
+    /// The main window and the command line as the program joins them, under Xvfb, in a folder of
+    /// the test's own holding settings.xml.
+    /// </summary>
+    public class GuiTests : IDisposable
+    {
+        readonly string dir = TestSupport.NewFolder();
+        MainForm form;
+
+        public GuiTests()
+        {
+            Environment.CurrentDirectory = dir;
+        }
+
+        public void Dispose()
+        {
+            if (form != null && !form.IsDisposed) form.Dispose();
+        }
+
+        void WriteSettings()
+        {
+            TaskSet set = new TaskSet();
+            set[TaskSet.PARAM_FILE_MANAGER].Value = "1";
+            Task first = TestSupport.NewTask(set, "Backup documenti");
+            first[Task.PARAM_SCHEDULE].Value = "* * * * *";
+            first.ActionList.Add(TestSupport.NewAction<Action_Test_Disk>(first, "Drive", "/"));
+            first.ActionList.Add(TestSupport.NewAction<Action_Annotation>(first));
+            Task second = TestSupport.NewTask(set, "Pulizia");
+            second[Task.PARAM_SCHEDULE].Value = "0 0 1 1 *";
+            second.ActionList.Add(TestSupport.NewAction<Action_FileDelete>(second));
+            set.SaveSettings(Path.Combine(dir, "settings.xml"));
+            // Saving writes each task's .info file, which marks a run going for 2 minutes: these
+            // settings were saved earlier.
+            foreach (string info in Directory.GetFiles(dir, "*.info")) File.SetLastWriteTime(info, DateTime.Now.AddMinutes(-5));
+        }
+
+        void Open()
+        {
+            form = new MainForm();
+            form.Show();
+            Application.DoEvents();
+        }
+
+        void Click(string handler)
+        {
+            TestSupport.Call(form, handler, null, EventArgs.Empty);
+            Application.DoEvents();
+        }
+
+        DataGridView Table { get { return (DataGridView)TestSupport.Field(form, "tblObjects"); } }
+        TaskSet Set { get { return (TaskSet)TestSupport.Field(form, "currentTaskSet"); } }
+
+        void Select(int row)
+        {
+            Table.CurrentCell = Table.Rows[row].Cells["colName"];
+            Table.Rows[row].Selected = true;
+            TestSupport.Call(form, "tblObjects_SelectionChanged", null, EventArgs.Empty);
+            Application.DoEvents();
+        }
+
+        string[] VisibleNames()
+        {
+            return Table.Rows.Cast<DataGridViewRow>().Where(r => r.Visible).Select(r => Convert.ToString(r.Cells["colName"].Value)).ToArray();
+        }
+
+        [Fact]
+        public void StartShowsTasksAndActionsAndCloseSavesTheLayout()
+        {
+            WriteSettings();
+            Open();
+            Assert.Equal(5, VisibleNames().Length);
+            Assert.Equal("Pulizia", Convert.ToString(Set.TaskList[1]["Description"].Value));
+
+            // A click on the icon collapses the task: its actions are hidden.
+            Select(0);
+            TestSupport.Call(form, "tblObjects_CellContentClick", null, new DataGridViewCellEventArgs(Table.Columns["colIcon"].Index, 0));
+            Assert.Equal(3, VisibleNames().Length);
+
+            form.WindowState = FormWindowState.Normal;
+            form.Width = 700;
+            form.Close();
+            TaskSet saved = new TaskSet();
+            saved.LoadSettings(Path.Combine(dir, "settings.xml"));
+            Assert.Equal("normal", saved[TaskSet.PARAM_FORM_WINDOWSTATE].Value);
+            Assert.Contains("700", saved[TaskSet.PARAM_FORM_SIZE].Value);
+            Assert.Equal("1", saved.TaskList[0]["Collapsed"].Value);
+            Assert.NotEqual("", saved[TaskSet.PARAM_COLUMNS_WIDTH].Value);
+
+            Open();
+            Assert.Equal(700, form.Width);
+            Assert.Equal(3, VisibleNames().Length);
+        }
+
+        [Fact]
+        public void WithoutSettingsItStartsEmpty()
+        {
+            Open();
+            Assert.Empty(VisibleNames());
+            Assert.Equal("Stato agente sconosciuto", ((ToolStripItem)TestSupport.Field(form, "lblAgent")).Text);
+        }
+
+        [Fact]
+        public void TasksAndActionsAreAddedCopiedMovedRemovedAndSaved()
+        {
+            WriteSettings();
+            Open();
+            Click("btnTask_New_Click");
+            Assert.Equal(3, Set.TaskList.Count);
+
+            // The first action of the second task moves up into the first task, and back.
+            Select(Array.IndexOf(VisibleNames(), "Pulizia") + 1);
+            Click("btnAction_Up_Click");
+            Assert.Equal(3, Set.TaskList[0].ActionList.Count);
+            Assert.Same(Set.TaskList[0], Set.TaskList[0].ActionList[2].Parent);
+            Assert.Empty(Set.TaskList[1].ActionList);
+            Select(3);
+            Click("btnAction_Down_Click");
+            Assert.Single(Set.TaskList[1].ActionList);
+            Assert.Same(Set.TaskList[1], Set.TaskList[1].ActionList[0].Parent);
+
+            Select(1);
+            Click("btnAction_Copy_Click");
+            Assert.Equal(3, Set.TaskList[0].ActionList.Count);
+            Select(0);
+            Click("btnTask_Copy_Click");
+            Assert.Equal(4, Set.TaskList.Count);
+            Assert.Equal("Copia di Backup documenti", Set.TaskList[1]["Description"].Value);
+            Assert.Equal(3, Set.TaskList[1].ActionList.Count);
+
+            Click("btnSave_Click");
+            TaskSet saved = new TaskSet();
+            saved.LoadSettings(Path.Combine(dir, "settings.xml"));
+            Assert.Equal(Set.TaskList.Count, saved.TaskList.Count);
+            Assert.Equal(Set.TaskList.Cast<Task>().Select(t => t.ActionList.Count), saved.TaskList.Cast<Task>().Select(t => t.ActionList.Count));
+        }
+
+        [Fact]
+        public void EveryActionTypeIsOfferedAndCreatedForTheTask()
+        {
+            DialogActions dialog = new DialogActions();
+            ListBox list = (ListBox)dialog.Controls.Find("lstActions", true)[0];
+            Assert.Equal(22, list.Items.Count);
+            Task task = new Task(new TaskSet());
+            Assert.Null(dialog.GetNewActionOfSelectedType(task));
+            list.SelectedIndex = list.Items.IndexOf(Action_Log_Clear.ACTION_DESCRIPTION);
+            Action__Base action = dialog.GetNewActionOfSelectedType(task);
+            Assert.IsType<Action_Log_Clear>(action);
+            Assert.Same(task, action.Parent);
+        }
+
+        [Fact]
+        public void TheJumpBoxShowsBesideItsUnit()
+        {
+            WriteSettings();
+            Open();
+            Select(1);
+            Control jump = (Control)Set.TaskList[0].ActionList[0]["JumpNActions"].Controller;
+            NumericUpDown box = jump.Controls.Find("numValue", true).OfType<NumericUpDown>().Single();
+            Assert.True(box.Width > 20, "width " + box.Width);
+        }
+
+        [Fact]
+        public void RunningTheSelectedTaskIsRefusedByTheLicence()
+        {
+            WriteSettings();
+            Open();
+            Select(0);
+            Click("btnTask_Execute_Click");
+            Assert.Equal("Licenza non valida!", Set.TaskList[0]["LastResult"].Value);
+        }
+
+        static void Main(params string[] args)
+        {
+            typeof(MainForm).Assembly.GetType("SecureBackup.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+        }
+
+        static string LastResult(string task)
+        {
+            TaskSet saved = new TaskSet();
+            saved.LoadSettings("settings.xml");
+            return saved.FindTask_ByDescription(task)["LastResult"].Value;
+        }
+
+        [Fact]
+        public void CommandLineRunsAllTheDueOrTheNamedTasks()
+        {
+            WriteSettings();
+            Main("--run-all");
+            Assert.Equal("Licenza non valida!", LastResult("Backup documenti"));
+            Assert.Equal("", LastResult("Pulizia"));
+            Assert.Equal("--run-all", File.ReadAllText("lastrun.txt"));
+
+            WriteSettings();
+            Main("--run", "\"Pulizia\"");
+            Assert.Equal("", LastResult("Backup documenti"));
+            Assert.Equal("Licenza non valida!", LastResult("Pulizia"));
+
+            WriteSettings();
+            Main("--run-inconditional");
+            Assert.Equal("Licenza non valida!", LastResult("Backup documenti"));
+            Assert.Equal("Licenza non valida!", LastResult("Pulizia"));
+        }
+    }
+}
