@@ -22,6 +22,7 @@ namespace SecureBackupLibrary
             numValue.Size = new System.Drawing.Size(85, 20);
             numValue.Maximum = int.MaxValue;
             numValue.TextAlign = HorizontalAlignment.Right;
+            numValue.UpDownAlign = LeftRightAlignment.Left;
             numValue.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             cmbUnit.DropDownStyle = ComboBoxStyle.DropDownList;
             cmbUnit.Location = new System.Drawing.Point(96, 20);
