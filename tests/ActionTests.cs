@@ -323,10 +323,10 @@ namespace SecureBackup.Tests
         [Fact]
         public void InfoCheckProcessFindsAProcessByName()
         {
-            Process sleeper = Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false });
+            Process sleeper = TestSupport.StartOwnProcess("sbcheckproc", 30);
             try
             {
-                Add<Action_Test_CheckProcess>("ProcessName", "sleep", "CheckMode", "exist", "LogLevel", "1", "JumpNActions", "1");
+                Add<Action_Test_CheckProcess>("ProcessName", "sbcheckproc", "CheckMode", "exist", "LogLevel", "1", "JumpNActions", "1");
                 Add<Action_Annotation>();
                 Run();
                 Assert.Contains("Salto le prossime 1 azioni", task.ActionList[0]["LastResult"].Value);
@@ -370,8 +370,8 @@ namespace SecureBackup.Tests
         [Fact]
         public void KillProcessEndsAProcessOfOurOwn()
         {
-            Process sleeper = Process.Start(new ProcessStartInfo("sleep", "60") { UseShellExecute = false });
-            Add<Action_System_KillProcess>("ProcessName", "sleep");
+            Process sleeper = TestSupport.StartOwnProcess("sbkillproc", 60);
+            Add<Action_System_KillProcess>("ProcessName", "sbkillproc");
             Assert.Contains("uccisi:1", Run());
             Assert.True(sleeper.WaitForExit(5000));
         }

@@ -57,6 +57,41 @@ namespace SecureBackup.Tests
             Assert.False(new TaskSet().LoadSettings(Path.Combine(dir, "missing.xml")));
         }
 
+        static bool Valid(string codiceHDD, DateTime scadenza, string reference)
+        {
+            TaskSet set = new TaskSet();
+            Parameter_License param = (Parameter_License)set[TaskSet.PARAM_LICENSE];
+            param.Value_License = "<RagioneSociale>Cliente</RagioneSociale><CodiceHD>" + codiceHDD + "</CodiceHD><DataScadenza><Y>" + scadenza.Year +
+                "</Y><M>" + scadenza.Month + "</M><D>" + scadenza.Day + "</D><H>0</H><N>0</N><S>0</S></DataScadenza>";
+            param.Value_FastHDDReference = reference;
+            param.Value_LastUpdate = DateTime.Now;
+            return set.LicenseIsValid();
+        }
+
+        [Fact]
+        public void LicenceCheckRefusesExpiredForeignAndUnreadableCodes()
+        {
+            // Licence dates are read as dd/MM/yyyy, as on the Italian systems the program is made for.
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
+            try { CheckLicences(); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        static void CheckLicences()
+        {
+            Assert.Equal(DateTime.Today.AddDays(30), new Parameter_License.CLicenza("<DataScadenza><Y>" + DateTime.Today.AddDays(30).Year + "</Y><M>" +
+                DateTime.Today.AddDays(30).Month + "</M><D>" + DateTime.Today.AddDays(30).Day + "</D><H>0</H><N>0</N><S>0</S></DataScadenza>").DataScadenza);
+            Assert.False(Valid("ABC123", DateTime.Today.AddDays(-1), ""));
+            Assert.False(Valid("ABC123", DateTime.Today.AddDays(30), ""));
+            Assert.False(Valid("ABC123_BS", DateTime.Today.AddDays(30), "BIOS"));
+            // Where no hardware serial can be read, an empty code must not match it.
+            Assert.False(Valid("", DateTime.Today.AddDays(30), ""));
+            Assert.False(Valid("", DateTime.Today.AddDays(30), "BIOS"));
+            Assert.False(Valid("", DateTime.Today.AddDays(30), "CPU"));
+            Assert.False(Valid("ERROR", DateTime.Today.AddDays(30), "/"));
+        }
+
         [Fact]
         public void LicenceCheckRefusesAMissingLicenceAndTheTaskDoesNotRun()
         {

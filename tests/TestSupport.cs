@@ -49,6 +49,15 @@ namespace SecureBackup.Tests
             return server;
         }
 
+        /// <summary>A process of the test's own, found by a name that no other process has.</summary>
+        public static System.Diagnostics.Process StartOwnProcess(string name, int seconds)
+        {
+            string exe = Path.Combine(NewFolder(), name);
+            File.Copy("/bin/sleep", exe);
+            System.Diagnostics.Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit();
+            return System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(exe, seconds.ToString()) { UseShellExecute = false });
+        }
+
         public static object Call(object target, string method, params object[] args)
         {
             return target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);

@@ -292,13 +292,16 @@ namespace SecureBackupLibrary
                 if (hwType != HWType.unknown)
                 {
                     string tmp = RilevaCodiceHW(hwType);
-                    if (codice == tmp)
+                    // A serial that can't be read ("") matches no licence code, not even an empty one.
+                    if (tmp != "" && codice == tmp)
                     {
                         driveOrHWType = ConvertHWType(hwType);
                         return true;
                     }
                 }
 
+                // "ERROR" is what RilevaCodiceHDD gives for a disk whose serial can't be read: no licence code.
+                if (codice == "ERROR") return false;
                 DriveInfo[] di = DriveInfo.GetDrives();
                 bool found = false;
                 for (int i = 0; i < di.Length; i++)
