@@ -102,6 +102,59 @@ namespace SecureBackup.Tests
         }
 
         [Fact]
+        public void GeneralSettingsShowAgentLicenceFileManagerAndTempPath()
+        {
+            WriteSettings();
+            Open();
+            Click("btnSettings_Click");
+            Control panel = (Control)TestSupport.Field(form, "flowLayoutPanel");
+            Assert.Contains(panel.Controls.Cast<Control>(), c => c is ParameterController_License && c.Visible);
+            Assert.Contains(panel.Controls.Cast<Control>(), c => c is ParameterController_Service && c.Visible);
+            Assert.Equal("1", Set[TaskSet.PARAM_FILE_MANAGER].Controller.GetValue());
+            Assert.Contains(panel.Controls.Cast<Control>(), c => c == Set[TaskSet.PARAM_TEMP_PATH].Controller);
+            Click("tmrCPU_Tick");
+            Assert.StartsWith("CPU:", ((ToolStripItem)TestSupport.Field(form, "lblCPUUsage_Total")).Text);
+        }
+
+        [Fact]
+        public void AboutShowsWhatTheAssemblyStates()
+        {
+            string text = new AboutBox().Controls.Find("lblInfo", true)[0].Text;
+            Assert.Contains("Copyright © Dalnevia", text);
+            Assert.Contains("Sistema di backup dati Dalnevia", text);
+        }
+
+        [Fact]
+        public void TheNewVersionLabelShowsOnlyANewerVersion()
+        {
+            string releases = TestSupport.NewFolder();
+            int port;
+            System.Diagnostics.Process server = TestSupport.StartServerStub(releases, out port);
+            try
+            {
+                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:" + port);
+                // The running program's version (here the test runner's) against the served zips.
+                string[] current = Application.ProductVersion.Split('+')[0].Split('.');
+                File.WriteAllText(Path.Combine(releases, "Secure_Backup_v" + current[0] + "." + (int.Parse(current[1]) - 1) + ".99.zip"), "");
+                Open();
+                ToolStripItem label = (ToolStripItem)TestSupport.Field(form, "lblNewVersion");
+                Assert.False(label.Visible);
+                form.Dispose();
+
+                File.WriteAllText(Path.Combine(releases, "Secure_Backup_v" + (int.Parse(current[0]) + 1) + ".0.0.zip"), "");
+                Open();
+                label = (ToolStripItem)TestSupport.Field(form, "lblNewVersion");
+                Assert.True(label.Visible);
+                Assert.StartsWith("Disponibile la versione " + (int.Parse(current[0]) + 1) + ".0.0!", label.Text);
+            }
+            finally
+            {
+                server.Kill();
+                System.Net.WebRequest.DefaultWebProxy = null;
+            }
+        }
+
+        [Fact]
         public void WithoutSettingsItStartsEmpty()
         {
             Open();
