@@ -167,8 +167,9 @@ namespace SecureBackup.Tests
             Directory.Delete(dst, true);
             copy["FilterFilenameExclude"].Value = "";
             copy["FilterMinAge"].Value = "0|5d";
+            copy["DestinationPath"].Value = Path.Combine(dst, "[YEAR]");
             Run();
-            Assert.Equal(new[] { "b.log" }, Names(dst));
+            Assert.Equal(new[] { DateTime.Now.Year + "/b.log" }, Names(dst));
         }
 
         [Fact]
@@ -328,9 +329,15 @@ namespace SecureBackup.Tests
             {
                 Add<Action_Test_CheckProcess>("ProcessName", "sbcheckproc", "CheckMode", "exist", "LogLevel", "1", "JumpNActions", "1");
                 Add<Action_Annotation>();
+                // The owner check reads the process token through advapi32 (Windows): here no owner
+                // is read, so no user matches and nothing is skipped.
+                Add<Action_Test_CheckProcess>("ProcessName", "sbcheckproc", "CheckMode", "exist_usr_is", "UserName", Environment.UserName, "LogLevel", "1", "JumpNActions", "1");
+                Add<Action_Annotation>();
                 Run();
                 Assert.Contains("Salto le prossime 1 azioni", task.ActionList[0]["LastResult"].Value);
                 Assert.Equal("", task.ActionList[1]["LastResult"].Value);
+                Assert.DoesNotContain("Salto", task.ActionList[2]["LastResult"].Value);
+                Assert.NotEqual("", task.ActionList[3]["LastResult"].Value);
             }
             finally { sleeper.Kill(); }
         }
