@@ -31,6 +31,9 @@ namespace SecureBackup.Tests
         public void Dispose()
         {
             TestSupport.Call(service, "OnStop");
+            // mono-service ends the process after OnStop; here the service's timer is stopped with it.
+            System.Threading.Timer timer = (System.Threading.Timer)TestSupport.Field(service, "timer");
+            if (timer != null) timer.Dispose();
         }
 
         void WriteSettings(string abortOld = "0", string logLevel = "")
