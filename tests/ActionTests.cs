@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
@@ -57,15 +56,6 @@ namespace SecureBackup.Tests
             return Directory.GetFiles(folder, "*", SearchOption.AllDirectories).Select(f => f.Substring(folder.Length + 1)).OrderBy(f => f).ToArray();
         }
 
-        static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
         [Fact]
         public void AnnotationLogsAndTheSummaryCountsLevels()
         {
@@ -104,7 +94,7 @@ namespace SecureBackup.Tests
         [Fact]
         public void LogMailDeliversWithPlaceholdersAndAttachment()
         {
-            int port = FreePort();
+            int port = TestSupport.FreePort();
             File.WriteAllText(Path.Combine(dir, "allegato.txt"), "contenuto allegato");
             Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + port)
             { UseShellExecute = false, RedirectStandardOutput = true });
@@ -137,7 +127,7 @@ namespace SecureBackup.Tests
         {
             Action_Log_SendMail mail = Add<Action_Log_SendMail>("From", "backup@example.com", "To", "admin@example.com");
             ((Parameter_SMTP)mail["SMTP"]).Value_Server = "127.0.0.1";
-            ((Parameter_SMTP)mail["SMTP"]).Value_Port = FreePort();
+            ((Parameter_SMTP)mail["SMTP"]).Value_Port = TestSupport.FreePort();
             Assert.Contains("EMail NON inviata", Run());
             Assert.StartsWith("Risultati: 1 Critico", task["LastResult"].Value);
         }
@@ -282,7 +272,7 @@ namespace SecureBackup.Tests
         [Fact]
         public void InfoHttpFindsKeysAndClosesItsConnections()
         {
-            int port = FreePort();
+            int port = TestSupport.FreePort();
             HttpListener listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();

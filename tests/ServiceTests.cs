@@ -100,7 +100,6 @@ namespace SecureBackup.Tests
             TaskSet set = new TaskSet();
             Task running = TestSupport.NewTask(set, "Ogni minuto");
             running.ActionList.Add(TestSupport.NewAction<Action_System_ExecuteCommand>(running, "Command", "sleep 3", "Wait", "1"));
-            running.ActionList[0].Parent = running;
             TestSupport.RunChain(running, false);
             ((DynamicArray<Task>)TestSupport.Field(service, "runningTasks")).Add(running);
             return running;

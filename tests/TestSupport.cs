@@ -31,13 +31,19 @@ namespace SecureBackup.Tests
             return d;
         }
 
-        /// <summary>Starts the update and licence server stub on a free port, serving the zips of a folder.</summary>
-        public static System.Diagnostics.Process StartServerStub(string zipFolder, out int port)
+        public static int FreePort()
         {
             System.Net.Sockets.TcpListener l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
             l.Start();
-            port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
+            int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
+            return port;
+        }
+
+        /// <summary>Starts the update and licence server stub on a free port, serving the zips of a folder.</summary>
+        public static System.Diagnostics.Process StartServerStub(string zipFolder, out int port)
+        {
+            port = FreePort();
             var psi = new System.Diagnostics.ProcessStartInfo("/usr/bin/python3", "\"" + Path.Combine(RepoRoot(), "stubs", "update_server.py") + "\" " + port + " \"" + zipFolder + "\"");
             psi.UseShellExecute = false;
             var server = System.Diagnostics.Process.Start(psi);
