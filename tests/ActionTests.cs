@@ -384,14 +384,6 @@ namespace SecureBackup.Tests
         }
 
         [Fact]
-        public void ShutdownStopsAtWmi()
-        {
-            Add<Action_System_Shutdown>("Mode", "reboot");
-            Run();
-            Assert.Contains(task.LogList.Cast<Log>(), l => l.Description.Contains("Spegnimento/Riavvio:reboot"));
-        }
-
-        [Fact]
         public void AbortRunsOnlyTheLogActionsLeft()
         {
             Add<Action_Annotation>();

@@ -477,8 +477,8 @@ namespace SecureBackupService
 	                                SecureBackupLibrary.Log log = new SecureBackupLibrary.Log();
 	                                log.Detail = SecureBackupLibrary.ELogLevel_Detail.Detail;
 									// LogLevelForRunningTask is compared with the enum's integer
-									// text. Anything other than Important or Warning falls back to
-									// Error.
+									// text. Anything other than Normal or Warning falls back to
+									// Critical.
 									if (level == ""+(int)SecureBackupLibrary.ELogLevel_Level.Normal)
 										log.Level = SecureBackupLibrary.ELogLevel_Level.Normal;
 									else if (level == ""+(int)SecureBackupLibrary.ELogLevel_Level.Warning)
