@@ -24,10 +24,11 @@ namespace SecureBackup.Tests
 
         public void Dispose()
         {
+            if (boxWatcher != null) boxWatcher.Dispose();
             if (form != null && !form.IsDisposed) form.Dispose();
         }
 
-        void WriteSettings()
+        void WriteSettings(bool mail = false)
         {
             TaskSet set = new TaskSet();
             set[TaskSet.PARAM_FILE_MANAGER].Value = "1";
@@ -38,6 +39,7 @@ namespace SecureBackup.Tests
             Task second = TestSupport.NewTask(set, "Pulizia");
             second[Task.PARAM_SCHEDULE].Value = "0 0 1 1 *";
             second.ActionList.Add(TestSupport.NewAction<Action_FileDelete>(second));
+            if (mail) second.ActionList.Add(TestSupport.NewAction<Action_Log_SendMail>(second));
             set.SaveSettings(Path.Combine(dir, "settings.xml"));
             // Saving writes each task's .info file, which marks a run going for 2 minutes: these
             // settings were saved earlier.
@@ -55,6 +57,27 @@ namespace SecureBackup.Tests
         {
             TestSupport.Call(form, handler, null, EventArgs.Empty);
             Application.DoEvents();
+        }
+
+        DialogResult answer;
+        int boxes;
+        Timer boxWatcher;
+
+        /// <summary>From now on answers every message box, as the user's click would, and counts them.</summary>
+        void Answer(DialogResult result)
+        {
+            answer = result;
+            boxes = 0;
+            if (boxWatcher != null) return;
+            boxWatcher = new Timer { Interval = 100 };
+            boxWatcher.Tick += (o, e) =>
+            {
+                Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name.Contains("MessageBox") && f.DialogResult == DialogResult.None);
+                if (box == null) return;
+                boxes++;
+                box.DialogResult = answer;
+            };
+            boxWatcher.Start();
         }
 
         DataGridView Table { get { return (DataGridView)TestSupport.Field(form, "tblObjects"); } }
@@ -155,11 +178,15 @@ namespace SecureBackup.Tests
         }
 
         [Fact]
-        public void WithoutSettingsItStartsEmpty()
+        public void WithoutSettingsItStartsEmptyAndShowsTheFirstNewTask()
         {
             Open();
             Assert.Empty(VisibleNames());
             Assert.Equal("Stato agente sconosciuto", ((ToolStripItem)TestSupport.Field(form, "lblAgent")).Text);
+            Answer(DialogResult.OK);
+            Click("btnTask_New_Click");
+            Assert.Equal(0, boxes);
+            Assert.Same(Set.TaskList[0], TestSupport.Field(form, "currentTask"));
         }
 
         [Fact]
@@ -195,6 +222,57 @@ namespace SecureBackup.Tests
             saved.LoadSettings(Path.Combine(dir, "settings.xml"));
             Assert.Equal(Set.TaskList.Count, saved.TaskList.Count);
             Assert.Equal(Set.TaskList.Cast<Task>().Select(t => t.ActionList.Count), saved.TaskList.Cast<Task>().Select(t => t.ActionList.Count));
+        }
+
+        [Fact]
+        public void MovingAnActionUpTwiceMovesTheSameAction()
+        {
+            WriteSettings();
+            Open();
+            Action__Base moved = Set.TaskList[1].ActionList[0];
+            Select(4);
+            Click("btnAction_Up_Click");
+            Click("btnAction_Up_Click");
+            Assert.Same(moved, Set.TaskList[0].ActionList[1]);
+            Assert.Same(moved, Table.CurrentRow.Cells["colObj"].Value);
+            Assert.Single(Table.SelectedRows);
+        }
+
+        [Fact]
+        public void ExitAsksOnceAndKeepsTheCollapsedStateAfterATaskWasRemoved()
+        {
+            WriteSettings();
+            Open();
+            // The copy of the first task moves "Pulizia" down; removing it leaves a hidden row behind.
+            Select(0);
+            Click("btnTask_Copy_Click");
+            Select(3);
+            Answer(DialogResult.OK);
+            Click("btnTask_Remove_Click");
+            Select(3);
+            TestSupport.Call(form, "tblObjects_CellContentClick", null, new DataGridViewCellEventArgs(Table.Columns["colIcon"].Index, 3));
+            Answer(DialogResult.No);
+            Click("btnExit_Click");
+            Assert.Equal(1, boxes);
+            Assert.True(form.IsDisposed);
+            TaskSet saved = new TaskSet();
+            saved.LoadSettings(Path.Combine(dir, "settings.xml"));
+            Assert.Equal(new[] { "Backup documenti", "Pulizia" }, saved.TaskList.Cast<Task>().Select(t => t["Description"].Value));
+            Assert.Equal("1", saved.TaskList[1]["Collapsed"].Value);
+        }
+
+        [Fact]
+        public void TheSmtpPortTypedIsSaved()
+        {
+            WriteSettings(true);
+            Open();
+            Select(5);
+            Control smtp = (Control)Set.TaskList[1].ActionList[1][Action_Log_SendMail.PARAM_MAIL_SMTP].Controller;
+            smtp.Controls.Find("txtPort", true)[0].Text = "2525";
+            Click("btnSave_Click");
+            TaskSet saved = new TaskSet();
+            saved.LoadSettings(Path.Combine(dir, "settings.xml"));
+            Assert.Equal(2525, ((Parameter_SMTP)saved.TaskList[1].ActionList[1][Action_Log_SendMail.PARAM_MAIL_SMTP]).Value_Port);
         }
 
         [Fact]

@@ -659,6 +659,10 @@ namespace SecureBackup
                 //Impostazioni della form
                     this.Text = "Dalnevia Secure Backup v" + Application.ProductVersion;
                     this.Icon = SecureBackup.Properties.Resources.IconaPrincipale;
+                    // Made here: under Mono it would be made when the first controllers are
+                    // placed, and the table would then move its current cell and check them half
+                    // placed.
+                    this.BindingContext = new BindingContext();
 
                 //Setta vuoto il task e l'azione corrente
                     this.currentTaskSet = new TaskSet();
@@ -911,7 +915,8 @@ namespace SecureBackup
                                 {
                                     DataGridViewRow row = this.tblObjects.Rows[i];
                                     // Hidden leftover rows from ShowTable still hold their last
-                                    // object and type, so they are walked here too.
+                                    // object and type: only the rows shown count.
+                                    if (!row.Visible) continue;
                                     ObjectType rowType = (ObjectType)row.Cells[tblObjects_colObjType].Value;
                                     switch (rowType)
                                     {
@@ -1595,7 +1600,8 @@ namespace SecureBackup
             /// <param name="e">Parametri passati all'evento</param>
             private void btnExit_Click(object sender, EventArgs e)
             {
-                if (this.EvalutateClosingApp()) Application.Exit();
+                // Closing asks in FormClosing, once.
+                this.Close();
             }
 
             private void btnHelp_Click(object sender, EventArgs e)
@@ -1624,7 +1630,7 @@ namespace SecureBackup
                     DataGridViewRow row = this.FindRow(t);
                     if (row != null)
                     {
-                        row.Selected = true;
+                        this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
                         // Selecting the row may be cancelled by SelectionChanging, and with only
                         // one row the selection may not change. In both cases the handler is
                         // called directly so the panel shows the new task.
@@ -1773,7 +1779,7 @@ namespace SecureBackup
                             ShowTable(this.currentTaskSet);
 
                             DataGridViewRow row = FindRow(a);
-                            row.Selected = true;
+                            this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
 
                             ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
 
@@ -1860,7 +1866,7 @@ namespace SecureBackup
                         //Ricarica l'interfaccia
                             ShowTable(this.currentTaskSet);
                             DataGridViewRow row = FindRow(this.currentAction);
-                            row.Selected = true;
+                            this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
 
                             ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
 
@@ -1889,7 +1895,7 @@ namespace SecureBackup
                             //Ricarica l'interfaccia
                                 ShowTable(this.currentTaskSet);
                                 DataGridViewRow row = FindRow(this.currentAction);
-                                row.Selected = true;
+                                this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
 
                                 ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
 
@@ -1919,7 +1925,7 @@ namespace SecureBackup
                         //Ricarica l'interfaccia
                             ShowTable(this.currentTaskSet);
                             DataGridViewRow row = FindRow(this.currentAction);
-                            row.Selected = true;
+                            this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
                             ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
 
                             ShowToolbar();
@@ -1945,7 +1951,7 @@ namespace SecureBackup
                             //Ricarica l'interfaccia
                                 ShowTable(this.currentTaskSet);
                                 DataGridViewRow row = FindRow(this.currentAction);
-                                row.Selected = true;
+                                this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
                                 ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
 
                                 ShowToolbar();

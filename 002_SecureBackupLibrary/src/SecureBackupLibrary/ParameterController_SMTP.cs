@@ -255,6 +255,7 @@ namespace SecureBackupLibrary
 			this.cmbConnectionType.Name = "cmbConnectionType";
 			this.cmbConnectionType.Size = new Size(121, 21);
 			this.cmbConnectionType.TabIndex = 10;
+			this.cmbConnectionType.SelectedIndexChanged += new EventHandler(this.ctr_Changed);
 			// 
 			// txtPort
 			// 
@@ -262,6 +263,7 @@ namespace SecureBackupLibrary
 			this.txtPort.Name = "txtPort";
 			this.txtPort.Size = new Size(121, 20);
 			this.txtPort.TabIndex = 3;
+			this.txtPort.TextChanged += new EventHandler(this.ctr_Changed);
 			// 
 			// label4
 			// 
