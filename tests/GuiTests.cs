@@ -262,6 +262,32 @@ namespace SecureBackup.Tests
         }
 
         [Fact]
+        public void AFailedSaveOnExitIsShownAndKeepsTheWindowOpen()
+        {
+            // A folder where settings.xml should be: the window starts empty and saving fails.
+            Directory.CreateDirectory(Path.Combine(dir, "settings.xml", "x"));
+            Open();
+            Answer(DialogResult.Yes);
+            Click("btnTask_New_Click");
+            Click("btnExit_Click");
+            Assert.Equal(2, boxes);
+            Assert.False(form.IsDisposed);
+            Assert.True(Set.ValuesChanged);
+        }
+
+        [Fact]
+        public void AnEmptySpanningCellIsPainted()
+        {
+            Open();
+            DataGridView table = Table;
+            table.Rows.Add();
+            table.Rows[0].Cells["colName"].Tag = "colspan:3;";
+            table.Rows[0].Cells["colName"].Value = null;
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(table.Width, table.Height))
+                table.DrawToBitmap(bitmap, new System.Drawing.Rectangle(0, 0, table.Width, table.Height));
+        }
+
+        [Fact]
         public void TheSmtpPortTypedIsSaved()
         {
             WriteSettings(true);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Reflection;
 using ICSharpCode.SharpZipLib.Zip;
@@ -66,6 +67,17 @@ namespace SecureBackup.Tests
             Assert.Contains("New version available", output);
             Assert.True(File.Exists(Path.Combine(folder, "update", "Secure_Backup_v9.0.0.zip")), output);
             Assert.Equal("versione 9.0.0", File.ReadAllText(Path.Combine(folder, "update", "leggimi.txt")));
+        }
+
+        [Fact]
+        public void AnArchiveThatDoesNotExtractStopsBeforeTheInstall()
+        {
+            File.WriteAllText(Path.Combine(releases, "Secure_Backup_v9.0.0.zip"), "non è uno zip");
+            string folder;
+            string output = RunUpdater(out folder);
+            Assert.Contains("Unable to unzip", output);
+            Assert.DoesNotContain("Stopping SecureBackupService", output);
+            Assert.Equal(new[] { "Secure_Backup_v9.0.0.zip" }, Directory.GetFiles(Path.Combine(folder, "update")).Select(Path.GetFileName));
         }
 
         [Fact]

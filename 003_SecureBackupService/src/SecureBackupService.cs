@@ -486,7 +486,9 @@ namespace SecureBackupService
 									else
 	                                	log.Level = SecureBackupLibrary.ELogLevel_Level.Critical;
 	                                log.Description = "Impossibile avviare nuovamente il task pianificato '" + t["Description"].Value + "' perchè questo task è ancora in esecuzione.";
-	                                alreadyRunningTask.LogList.Add(log);
+	                                // dopo un'eccezione nella verifica non c'è un task in esecuzione a cui scrivere
+	                                if (alreadyRunningTask != null)
+	                                    alreadyRunningTask.LogList.Add(log);
 									try
 									{
 										this.EventLog.WriteEntry("Impossibile avviare nuovamente il task pianificato '" + t["Description"].Value + "' perchè è ancora in esecuzione.", EventLogEntryType.Warning, IDEVENTO_START_TASK);

@@ -38,12 +38,12 @@ namespace SecureBackupUpdater {
 
 				HttpWebRequest wr = (HttpWebRequest)HttpWebRequest.Create("http://www.dalnevia.example/backend/fileversion.aspx?file=securebackup");
 				wr.UserAgent = "Dalnevia Secure Backup Updater";
-				WebResponse objResponse = wr.GetResponse();
-				Stream str = objResponse.GetResponseStream();
-				StreamReader sr = new StreamReader(str);
-
-				string fileDetail = sr.ReadToEnd();
-				sr.Close(); str.Close(); objResponse.Close();
+				string fileDetail;
+				using (WebResponse objResponse = wr.GetResponse())
+				using (Stream str = objResponse.GetResponseStream())
+				using (StreamReader sr = new StreamReader(str)) {
+					fileDetail = sr.ReadToEnd();
+				}
 
 				if (fileDetail != "" && fileDetail.ToLower().Contains("securebackup:")) {
 					string[] arrVersion = currentVersion.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
@@ -77,7 +77,10 @@ namespace SecureBackupUpdater {
 					}
 				}
 			}
-			catch {
+			catch (Exception ex) {
+				// una richiesta fallita è un errore di download, non "già aggiornato"
+				AddLog_WriteLine(ex.Message);
+				throw;
 			}
 			return newVersionFound;
 		}
@@ -173,13 +176,20 @@ namespace SecureBackupUpdater {
 			ProcessStartInfo psiDecompress = new ProcessStartInfo(file7zip.FullName, exePar);
 			psiDecompress.WorkingDirectory = file7zip.DirectoryName;
 			Process p = Process.Start(psiDecompress);
-			p.WaitForExit(5000);
+			p.WaitForExit();
+			bool unzipped = p.ExitCode == 0;
 
 			FileInfo[] fiFinale = diUpdater.GetFiles();
 			for (int x = 0; x < fiFinale.Length; x++) {
 				if (fiFinale[x].Extension.ToLower() == ".zip") continue;
 				else if (fiFinale[x].Extension.ToLower() == ".xml") continue;
+				// file estratti in parte: il servizio non deve copiarli
+				if (!unzipped) { fiFinale[x].Delete(); continue; }
 				AddLog_WriteLine("unzipped: " + fiFinale[x].Name);
+			}
+			if (!unzipped) {
+				AddLog_WriteLine("Unable to unzip " + tobeDownload.FullName);
+				throw new Exception("7z exit code " + p.ExitCode);
 			}
 			AddLog_WriteLine("End of Download section");
 			AddLog_WriteLine("");
@@ -213,7 +223,7 @@ namespace SecureBackupUpdater {
 					case ServiceControllerStatus.Stopped:
 						break;
 				}
-				Thread.Sleep(5000);
+				ctrl.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
 				AddLog_WriteLine(" stopped...");
 
 
@@ -253,6 +263,7 @@ namespace SecureBackupUpdater {
 
 
 				//Setup files
+				bool copied = true;
 				try {
 					AddLog_WriteLine("");
 					AddLog_WriteLine("Setup");
@@ -274,11 +285,11 @@ namespace SecureBackupUpdater {
 								fiUpdater[i].CopyTo(destPath, true);
 								fiUpdater[i].Delete();
 							}
-							catch (Exception ex) { AddLog_WriteLine(ex.Message); }
+							catch (Exception ex) { AddLog_WriteLine(ex.Message); copied = false; }
 						}
 					}
 				}
-				catch { }
+				catch { copied = false; }
 
 
 				//RINFRESCO SERVIZIO
@@ -287,7 +298,7 @@ namespace SecureBackupUpdater {
 					ctrl.Start();
 				}
 				catch { }
-				return true;
+				return copied;
 			}
 			catch { return false; }
 		}

@@ -798,13 +798,11 @@ namespace SecureBackup
                         // loading carries on.
                         HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://updates.example/backend/fileversion.aspx?file=securebackup");
                         request.UserAgent = this.Text;
-                        WebResponse response = request.GetResponse();
-                        Stream receiveStream = response.GetResponseStream();
-                        StreamReader readStream = new StreamReader(receiveStream);
-                        string readed = readStream.ReadToEnd();
-                        readStream.Close();
-                        receiveStream.Close();
-                        response.Close();
+                        string readed;
+                        using (WebResponse response = request.GetResponse())
+                        using (Stream receiveStream = response.GetResponseStream())
+                        using (StreamReader readStream = new StreamReader(receiveStream))
+                            readed = readStream.ReadToEnd();
 
                         // The reply is expected as "|"-separated entries of the form
                         // "name:version". It is compared in lower case, so the marker check
@@ -1586,13 +1584,16 @@ namespace SecureBackup
             {
                 try
                 {
-                    this.currentTaskSet.SaveSettings("settings.xml");
+                    if (!this.currentTaskSet.SaveSettings("settings.xml")) throw new IOException("settings.xml");
                     ((ObjectWithParameters)(this.currentTaskSet)).ValuesChanged = false;
 
                     ShowToolbar();
                 }
-                catch
-                { }
+                catch (Exception ex)
+                {
+                    // Le modifiche restano da salvare.
+                    MessageBox.Show("Impossibile salvare i dati: " + ex.Message, "Salvataggio", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
             /// <summary>Esce dall'applicazione</summary>
             /// <remarks>Potrebbe non uscire se ci sono dati da salvare</remarks>
@@ -2062,14 +2063,14 @@ namespace SecureBackup
                 //Controlla se ci sono dati da salvare
                 if (this.currentTaskSet.ValuesChanged)
                 {
-                    // Cancel keeps the program open. Yes saves, and No closes discarding the
-                    // changes.
+                    // Cancel keeps the program open. Yes saves, and closes only if the save
+                    // succeeded; No closes discarding the changes.
                     DialogResult dr = MessageBox.Show("Stai chiudendo il programma e alcune modifiche non sono state salvate.\r\n\r\nVuoi salvare i dati?", "Chiusura", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button3);
                     if (dr == DialogResult.Cancel) return false;
                     if (dr == DialogResult.Yes)
                     {
                         this.btnSave_Click(null, null);
-                        return true;
+                        return !this.currentTaskSet.ValuesChanged;
                     }
                     return true;
                 }
@@ -2112,6 +2113,7 @@ namespace SecureBackup
                     {
                         // A new controller is built on every tick, so a service installed or
                         // removed meanwhile is picked up.
+                        if (this.serviceController != null) this.serviceController.Dispose();
                         this.serviceController = new ServiceController();
                         this.serviceController.MachineName = ".";
                         this.serviceController.ServiceName = "SecureBackupService";

@@ -20,6 +20,13 @@ namespace SecureBackup
             AggiornamentoEseguito
         }
 
+        /// <summary>A failed run from the command line: recorded in lastrun.txt, as a GUI crash is, and in the exit code.</summary>
+        private static void Failed(Exception ex)
+        {
+            File.WriteAllText("lastrun.txt", ex.ToString());
+            Environment.ExitCode = 1;
+        }
+
         /// <summary>The main entry-point for the application.</summary>
         [STAThread]
         static void Main(string[] args)
@@ -57,9 +64,9 @@ namespace SecureBackup
                                 backup.SaveSettings(@"settings.xml");
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-
+                            Failed(ex);
                         }
                         break;
                     }
@@ -80,9 +87,9 @@ namespace SecureBackup
                                 backup.SaveSettings(@"settings.xml");
                             }
                         }
-                        catch
+                        catch (Exception ex)
                         {
-
+                            Failed(ex);
                         }
                         break;
                     }
@@ -123,11 +130,12 @@ namespace SecureBackup
                                     backup.SaveSettings(@"settings.xml");
                                 }
                             }
-                            catch
+                            catch (Exception ex)
                             {
-                                // A failure while running the named task moves on to the next
-                                // argument instead of stopping, so later switches are still
-                                // examined.
+                                // A failure while running the named task is recorded, then moves
+                                // on to the next argument instead of stopping, so later switches
+                                // are still examined.
+                                Failed(ex);
                                 continue;
                             }
                             break;

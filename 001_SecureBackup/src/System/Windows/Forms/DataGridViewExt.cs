@@ -269,7 +269,7 @@ namespace System.Windows.Forms
             // from it. The grid can move the current cell even after a change has been cancelled.
             if (lastAssignedRowIndex != -1 && lastAssignedColumnIndex != -1)
             {
-                if (CurrentCellAddress.Y != lastAssignedColumnIndex || CurrentCellAddress.X != lastAssignedRowIndex)
+                if (CurrentCellAddress.X != lastAssignedColumnIndex || CurrentCellAddress.Y != lastAssignedRowIndex)
                 {
                     if (0 <= lastAssignedRowIndex && lastAssignedRowIndex < Rows.Count &&
                         0 <= lastAssignedColumnIndex && lastAssignedColumnIndex < Columns.Count)
@@ -300,7 +300,7 @@ namespace System.Windows.Forms
                 else
                     if (lastAssignedColumnIndex != -1)
                     {
-                        if (this.CurrentCellAddress.X != lastAssignedRowIndex)
+                        if (this.CurrentCellAddress.X != lastAssignedColumnIndex)
                         {
                             if (0 <= lastAssignedColumnIndex && lastAssignedColumnIndex < Columns.Count)
                             {
@@ -372,10 +372,8 @@ namespace System.Windows.Forms
                 r = new Rectangle(e.CellBounds.Left - w2, e.CellBounds.Top, w, e.CellBounds.Height);
             }
 
-            if (cell.Selected)
-                e.Graphics.FillRectangle(new SolidBrush(cell.InheritedStyle.SelectionBackColor), r);
-            else
-                e.Graphics.FillRectangle(new SolidBrush(cell.InheritedStyle.BackColor), r);
+            using (SolidBrush back = new SolidBrush(cell.Selected ? cell.InheritedStyle.SelectionBackColor : cell.InheritedStyle.BackColor))
+                e.Graphics.FillRectangle(back, r);
             
             Pen bp = null;
             // With no grid borders, the border pen takes the fill colour so the lines blend into
@@ -393,17 +391,16 @@ namespace System.Windows.Forms
             // vertical lines between the columns it covers.
             e.Graphics.DrawLine(bp, r.X, r.Y + r.Height - 1, r.X + r.Width, r.Y + r.Height - 1);
             e.Graphics.DrawLine(bp, r.X + r.Width - 1, r.Y, r.X + r.Width - 1, r.Y + r.Height - 1);
+            bp.Dispose();
             
             // Text is centred vertically and left-aligned, starting at the left edge of the merged
             // rectangle.
-            SizeF sf = e.Graphics.MeasureString(cell.Value.ToString(), cell.InheritedStyle.Font);
+            // An empty cell (null value) is drawn with no text.
+            SizeF sf = e.Graphics.MeasureString(Convert.ToString(cell.Value), cell.InheritedStyle.Font);
             
-            if (cell.Selected)
-                e.Graphics.DrawString(cell.Value.ToString(), cell.InheritedStyle.Font, new SolidBrush(cell.InheritedStyle.SelectionForeColor),
+            using (SolidBrush fore = new SolidBrush(cell.Selected ? cell.InheritedStyle.SelectionForeColor : cell.InheritedStyle.ForeColor))
+                e.Graphics.DrawString(Convert.ToString(cell.Value), cell.InheritedStyle.Font, fore,
                     r.X, r.Y + (r.Height - sf.Height) / 2);
-            else
-                e.Graphics.DrawString(cell.Value.ToString(), cell.InheritedStyle.Font, new SolidBrush(cell.InheritedStyle.ForeColor),
-                r.X, r.Y + (r.Height - sf.Height) / 2);
         }
 
         protected override void OnCellPainting(DataGridViewCellPaintingEventArgs e)
