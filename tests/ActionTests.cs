@@ -94,19 +94,15 @@ namespace SecureBackup.Tests
         [Fact]
         public void LogMailDeliversWithPlaceholdersAndAttachment()
         {
-            int port = TestSupport.FreePort();
+            int port;
+            StringBuilder received;
             File.WriteAllText(Path.Combine(dir, "allegato.txt"), "contenuto allegato");
-            Process smtp = Process.Start(new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + port)
-            { UseShellExecute = false, RedirectStandardOutput = true });
-            StringBuilder received = new StringBuilder();
-            smtp.OutputDataReceived += (s, e) => { lock (received) received.AppendLine(e.Data); };
-            smtp.BeginOutputReadLine();
+            Process smtp = TestSupport.StartSmtpServer(out port, out received);
             try
             {
-                Thread.Sleep(1500);
                 Add<Action_Test_FileCounter>("Path", Src());
                 Action_Log_SendMail mail = Add<Action_Log_SendMail>("From", "backup@example.com", "To", "admin@example.com",
-                    "Subject", "Contati [FILE_COUNTER_1] [MAX_LOG_LEVEL]", "Message", "Primo: [ACTION_RESULT_1]",
+                    "Subject", "Contati [FILE_COUNTER_1] [MAX_LOG_LEVEL]", "Message", "Primo: [ACTION_RESULT_1] è",
                     "Attachment", Path.Combine(dir, "allegato.txt"));
                 Parameter_SMTP server = (Parameter_SMTP)mail["SMTP"];
                 server.Value_Server = "127.0.0.1";
@@ -118,6 +114,8 @@ namespace SecureBackup.Tests
                 Assert.Contains("Subject: Contati 3 Normale", text);
                 Assert.Contains("allegato.txt", text);
                 Assert.Contains("admin@example.com", text);
+                // Accented letters travel in a transfer encoding that carries them.
+                Assert.Contains("=C3=A8", text);
             }
             finally { smtp.Kill(); }
         }
@@ -295,11 +293,14 @@ namespace SecureBackup.Tests
             {
                 for (int i = 0; i < 3; i++)
                     Add<Action_Test_HTTP>("Url", "http://127.0.0.1:" + port + "/stato", "CheckMode", "keys_ok", "Keys", "[backup ok]", "LogLevel", "1", "JumpNActions", "0");
+                // The minus sign negates a key, as the keys' description says.
+                Add<Action_Test_HTTP>("Url", "http://127.0.0.1:" + port + "/stato", "CheckMode", "keys_ok", "Keys", "-[errore]", "LogLevel", "1", "JumpNActions", "0");
                 Stopwatch watch = Stopwatch.StartNew();
                 Run();
                 Assert.True(watch.Elapsed.TotalSeconds < 30);
                 foreach (Action__Base a in task.ActionList) Assert.DoesNotContain("Critico", a["LastResult"].Value);
-                Assert.Contains("backup ok", task.LogList.Cast<Log>().Last(l => l.Detail == ELogLevel_Detail.Summary).Description.ToLower());
+                Assert.Contains("backup ok", task.LogList.Cast<Log>().Where(l => l.Detail == ELogLevel_Detail.Summary).ElementAt(2).Description.ToLower());
+                Assert.StartsWith("Chiavi verificate", task.LogList.Cast<Log>().Last(l => l.Detail == ELogLevel_Detail.Summary).Description);
             }
             finally { listener.Stop(); }
         }
@@ -396,6 +397,23 @@ namespace SecureBackup.Tests
             Assert.Equal("", task.ActionList[2]["LastResult"].Value);
             Assert.Equal("", task.ActionList[3]["LastResult"].Value);
             Assert.Contains("Log salvato correttamente", task.ActionList[4]["LastResult"].Value);
+        }
+
+        /// <summary>An action whose work throws out of Execute.</summary>
+        class FailingAction : Action_Annotation
+        {
+            public FailingAction(Task parent) : base(parent) { }
+            public override void Execute(object sender, System.ComponentModel.DoWorkEventArgs e) { throw new IOException("disco assente"); }
+        }
+
+        [Fact]
+        public void AnExceptionOutOfAnActionIsItsCriticalResult()
+        {
+            Add<FailingAction>();
+            Add<Action_Annotation>();
+            Assert.Contains("disco assente", Run(task.ActionList[0]));
+            Assert.StartsWith("Risultati: 1 Critico", task["LastResult"].Value);
+            Assert.Contains("Annotation", task.ActionList[1]["LastResult"].Value);
         }
     }
 }

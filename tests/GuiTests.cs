@@ -137,6 +137,17 @@ namespace SecureBackup.Tests
             Assert.Contains(panel.Controls.Cast<Control>(), c => c == Set[TaskSet.PARAM_TEMP_PATH].Controller);
             Click("tmrCPU_Tick");
             Assert.StartsWith("CPU:", ((ToolStripItem)TestSupport.Field(form, "lblCPUUsage_Total")).Text);
+
+            // An account whose password holds the separator keeps it.
+            Control agent = (Control)Set[TaskSet.PARAM_SERVICE].Controller;
+            ((RadioButton)agent.Controls.Find("optAccount", true)[0]).Checked = true;
+            agent.Controls.Find("txtUtente", true)[0].Text = "backup";
+            agent.Controls.Find("txtPassword", true)[0].Text = "pa|ss";
+            Click("btnSave_Click");
+            TaskSet saved = new TaskSet();
+            saved.LoadSettings(Path.Combine(dir, "settings.xml"));
+            Assert.Equal("backup", ((Parameter_Service)saved[TaskSet.PARAM_SERVICE]).Value_User);
+            Assert.Equal("pa|ss", ((Parameter_Service)saved[TaskSet.PARAM_SERVICE]).Value_Password);
         }
 
         [Fact]
@@ -294,11 +305,45 @@ namespace SecureBackup.Tests
             Open();
             Select(5);
             Control smtp = (Control)Set.TaskList[1].ActionList[1][Action_Log_SendMail.PARAM_MAIL_SMTP].Controller;
+            smtp.Controls.Find("txtServer", true)[0].Text = "smtp.example";
             smtp.Controls.Find("txtPort", true)[0].Text = "2525";
+            ((CheckBox)smtp.Controls.Find("chkAutenticazione", true)[0]).Checked = true;
+            smtp.Controls.Find("txtPassword", true)[0].Text = "pa|ss";
             Click("btnSave_Click");
             TaskSet saved = new TaskSet();
             saved.LoadSettings(Path.Combine(dir, "settings.xml"));
-            Assert.Equal(2525, ((Parameter_SMTP)saved.TaskList[1].ActionList[1][Action_Log_SendMail.PARAM_MAIL_SMTP]).Value_Port);
+            Parameter_SMTP server = (Parameter_SMTP)saved.TaskList[1].ActionList[1][Action_Log_SendMail.PARAM_MAIL_SMTP];
+            Assert.Equal(2525, server.Value_Port);
+            Assert.Equal("pa|ss", server.Value_Password);
+            Assert.Equal("smtp.example", server.Value_Server);
+        }
+
+        [Fact]
+        public void TheSmtpTestButtonSendsWithAnEmptyPassword()
+        {
+            int port;
+            System.Text.StringBuilder received;
+            System.Diagnostics.Process smtpServer = TestSupport.StartSmtpServer(out port, out received);
+            try
+            {
+                WriteSettings(true);
+                Open();
+                Select(5);
+                Action__Base mail = Set.TaskList[1].ActionList[1];
+                mail["From"].Controller.SetValue("backup@example.com");
+                mail["To"].Controller.SetValue("admin@example.com");
+                Control smtp = (Control)mail[Action_Log_SendMail.PARAM_MAIL_SMTP].Controller;
+                smtp.Controls.Find("txtServer", true)[0].Text = "127.0.0.1";
+                smtp.Controls.Find("txtPort", true)[0].Text = port.ToString();
+                ((CheckBox)smtp.Controls.Find("chkAutenticazione", true)[0]).Checked = true;
+                smtp.Controls.Find("txtUtente", true)[0].Text = "utente";
+                Answer(DialogResult.OK);
+                TestSupport.Call(mail, "btnTest_Click", null, EventArgs.Empty);
+                Assert.Equal(1, boxes);
+                System.Threading.Thread.Sleep(1000);
+                lock (received) Assert.Contains("Test parametri SMTP", received.ToString());
+            }
+            finally { smtpServer.Kill(); }
         }
 
         [Fact]
@@ -324,6 +369,9 @@ namespace SecureBackup.Tests
             Control jump = (Control)Set.TaskList[0].ActionList[0]["JumpNActions"].Controller;
             NumericUpDown box = jump.Controls.Find("numValue", true).OfType<NumericUpDown>().Single();
             Assert.True(box.Width > 20, "width " + box.Width);
+            // A number beyond 32 bits, which the box allows, reads back the same.
+            ((IParameterController)jump).SetValue("5000000000");
+            Assert.Equal("5000000000", ((IParameterController)jump).GetValue());
         }
 
         [Fact]

@@ -36,9 +36,11 @@ namespace SecureBackup.Tests
             if (timer != null) timer.Dispose();
         }
 
-        void WriteSettings(string abortOld = "0", string logLevel = "")
+        void WriteSettings(string abortOld = "0", string logLevel = "", bool unscheduledFirst = false)
         {
             TaskSet set = new TaskSet();
+            // A task whose schedule was left empty matches no minute.
+            if (unscheduledFirst) TestSupport.NewTask(set, "Mai")[Task.PARAM_SCHEDULE].Value = "";
             Task task = TestSupport.NewTask(set, "Ogni minuto");
             task[Task.PARAM_SCHEDULE].Value = "* * * * *";
             task[Task.PARAM_ABORT_OLD_RUNNING_TASK].Value = abortOld;
@@ -61,7 +63,7 @@ namespace SecureBackup.Tests
         [Fact]
         public void EachMinuteTheDueTaskStartsAndIsRefusedByTheLicence()
         {
-            WriteSettings();
+            WriteSettings(unscheduledFirst: true);
             Directory.CreateDirectory(Path.Combine(dir, "update"));
             File.WriteAllText(Path.Combine(dir, "update", "nuovo.dll"), "nuovo");
             File.WriteAllText(Path.Combine(dir, "update", "versione.xml"), "<x/>");
@@ -76,6 +78,7 @@ namespace SecureBackup.Tests
             Assert.Contains("Caricato nuovo file di configurazione", log);
             Assert.Contains("Avviato task 'Ogni minuto'", log);
             Assert.Contains("Terminato task 'Ogni minuto'", log);
+            Assert.DoesNotContain("Avviato task 'Mai'", log);
             Assert.Equal("nuovo", File.ReadAllText(Path.Combine(dir, "nuovo.dll")));
             Assert.Equal(new[] { "Secure_Backup_v9.zip" }, Directory.GetFiles(Path.Combine(dir, "update")).Select(Path.GetFileName));
         }

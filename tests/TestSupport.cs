@@ -55,6 +55,20 @@ namespace SecureBackup.Tests
             return server;
         }
 
+        /// <summary>Debian's aiosmtpd on a free loopback port; what it receives is collected.</summary>
+        public static System.Diagnostics.Process StartSmtpServer(out int port, out System.Text.StringBuilder received)
+        {
+            port = FreePort();
+            System.Text.StringBuilder text = new System.Text.StringBuilder();
+            var smtp = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -l 127.0.0.1:" + port)
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            smtp.OutputDataReceived += (s, e) => { lock (text) text.AppendLine(e.Data); };
+            smtp.BeginOutputReadLine();
+            Thread.Sleep(1500);
+            received = text;
+            return smtp;
+        }
+
         /// <summary>A process of the test's own, found by a name that no other process has.</summary>
         public static System.Diagnostics.Process StartOwnProcess(string name, int seconds)
         {

@@ -136,10 +136,11 @@ namespace Dalnevia
         {
             string result = "";
             int valueLen = value.Length;
-            // Out-of-range start or empty input returns "" instead of throwing; a length that runs
-            // past the end is clipped. A null value still throws on Length.
+            // Out-of-range start, negative length or empty input returns "" instead of throwing; a
+            // length that runs past the end is clipped. A null value still throws on Length.
             if (startIndex > valueLen) result = "";
             else if (startIndex < 0) result = "";
+            else if (length < 0) result = "";
             else if (valueLen <= 0) result = "";
             else if (startIndex + length > valueLen) result = value.Substring(startIndex);
             else result = value.Substring(startIndex, length);
@@ -307,13 +308,13 @@ namespace Dalnevia
         /// </summary>
         static public string RestoreBadXMLChars(string str)
         {
-            // Restoring "&amp;" first means "&amp;lt;" becomes "<" rather than "&lt;", so this is
-            // not an exact inverse of ReplaceBadXMLChars for text that already held entity text.
-            str = str.Replace("&amp;", "&");
+            // "&amp;" is restored last, so "&amp;lt;" becomes "&lt;": the exact inverse of
+            // ReplaceBadXMLChars.
             str = str.Replace("&lt;", "<");
             str = str.Replace("&gt;", ">");
             str = str.Replace("&quot;", "\"");
             str = str.Replace("&apos;", "'");
+            str = str.Replace("&amp;", "&");
             return str;
         }
 
@@ -353,10 +354,10 @@ namespace Dalnevia
             string lowerStr = str.ToLower();
             for (int i = 0; i < forbiddenSequences.Length; i++)
             {
-                // Only the first occurrence of each sequence is removed, and the lowered copy is
-                // rebuilt after each removal so positions keep matching the original-case string.
-                int position = lowerStr.IndexOf(forbiddenSequences[i]);
-                if (position >= 0)
+                // Every occurrence of each sequence is removed, and the lowered copy is rebuilt
+                // after each removal so positions keep matching the original-case string.
+                int position;
+                while ((position = lowerStr.IndexOf(forbiddenSequences[i])) >= 0)
                 {
                     str = str.Remove(position, forbiddenSequences[i].Length);
                     lowerStr = str.ToLower();
@@ -611,10 +612,9 @@ namespace Dalnevia
                         outerContentOfNodeNamesHierarchy[nodeNamesHierarchyIndex] = ExtractFirstFullElementByMarker(outerContentOfNodeNamesHierarchy[nodeNamesHierarchyIndex - 1], nodeStartPath, nodeEndPath, out outerStartPositionForFunction, out outerEndPositionForFunction);
                         // "outerStartPositionForFunction" "outerEndPositionForFunction" are relative to the contained string, while "outerStartPosition" "outerEndPosition" must be relative to the full string. Let's add them
                         outerStartPosition = outerStartPosition + outerStartPositionForFunction;
-                        // The end is rebuilt from the updated start plus the child's end offset,
-                        // because the child's offsets are relative to the parent's outer content
-                        // that begins at the old outerStartPosition.
-                        outerEndPosition = outerStartPosition + outerEndPositionForFunction;
+                        // The child's offsets are relative to the parent's outer content, which
+                        // begins at the old outerStartPosition.
+                        outerEndPosition = outerStartPosition - outerStartPositionForFunction + outerEndPositionForFunction;
                     }
 
                     // An empty outer content at any level means that level was not found; the
@@ -796,7 +796,7 @@ namespace Dalnevia
             {
                 case ERomanizationMode.Passport2010__GOST52535_1_2006:
                 default:
-                    sReplacings = "a b v g d e e  zh z i i k l m n o p r s t u f kh tc ch sh shch -  y - e iu ia A B V G D E E  Zh Z I I K L M N O P R S T U F kh Tc Ch Sh Shch -  Y - E Iu Ia";
+                    sReplacings = "a b v g d e e  zh z i i k l m n o p r s t u f kh tc ch sh shch -  y - e iu ia A B V G D E E  Zh Z I I K L M N O P R S T U F Kh Tc Ch Sh Shch -  Y - E Iu Ia";
                     break;
             }
             // Source and replacement lists are split on spaces and paired by index, so both must

@@ -686,7 +686,10 @@ namespace SecureBackupLibrary
                                 // Closing the entry keeps the stream usable for the next file. The
                                 // bytes already written for the failed file stay in the archive.
                                 if (entryOpen == true)
+                                {
+                                    entryOpen = false;
                                     zipOutputStream.CloseEntry();
+                                }
                             }
 
                             // Split del file di backup se necessario

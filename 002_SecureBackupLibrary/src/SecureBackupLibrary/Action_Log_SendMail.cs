@@ -331,6 +331,8 @@ namespace SecureBackupLibrary
 
                     // Send the email
                     bool sendEmailOk = mailSDK.SendMail(false);
+                    // Releases the attachment file.
+                    message.Dispose();
                     // A failed send is not an exception: it is logged as Critical but the action
                     // still reports Result true.
                     if (sendEmailOk)
@@ -530,9 +532,10 @@ namespace SecureBackupLibrary
                 GetValuesFromControllers();
                 string smtpString = this[PARAM_MAIL_SMTP].Value;
                 // The SMTP value is read as a '|' separated string of server, login flag, user,
-                // password, connection type and port. Empty fields are dropped by the split, so an
-                // empty user or password gives fewer than 6 parts and the test is refused.
-                string[] smtpParameters = smtpString.Split(new char[1] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                // password, connection type and port; empty fields stay in place. Server, user and
+                // password are read through the parameter, which restores a '|' they contain.
+                string[] smtpParameters = smtpString.Split(new char[1] { '|' }, StringSplitOptions.None);
+                Parameter_SMTP smtp = (Parameter_SMTP)this[PARAM_MAIL_SMTP];
                 if (smtpParameters.Length != 6)
                 {
                     MessageBox.Show("Parametri SMTP errati", "Test", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -561,11 +564,11 @@ namespace SecureBackupLibrary
 
                         // Preparazione del Mail Sender
                         MailSender mailSDK = new MailSender();
-                        mailSDK.SmtpServerName = smtpParameters[0];
+                        mailSDK.SmtpServerName = smtp.Value_Server;
                         if (smtpParameters[1] != "0")
                         {
-                            mailSDK.SmtpUser = smtpParameters[2];
-                            mailSDK.SmtpPassword = smtpParameters[3];
+                            mailSDK.SmtpUser = smtp.Value_User;
+                            mailSDK.SmtpPassword = smtp.Value_Password;
                         }
                         int connType=0;
                         int.TryParse(smtpParameters[4], out connType);
@@ -613,8 +616,7 @@ namespace SecureBackupLibrary
 
         public override void PlaceWindowsFormControllers(Control parentContainer, bool clearContainer)
         {
-            // The clearContainer argument is ignored and true is always passed on.
-            PlaceWindowsFormControllers(parentContainer, parentContainer, true);
+            PlaceWindowsFormControllers(parentContainer, parentContainer, clearContainer);
         }
 
         public override void PlaceWindowsFormControllers(Control parentContainer, Control classesContainer, bool clearContainers)

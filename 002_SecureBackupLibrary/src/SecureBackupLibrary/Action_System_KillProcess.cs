@@ -156,6 +156,8 @@ namespace SecureBackupLibrary
                 }
               }
             }
+            // releases the handles opened to read names, modules and start times
+            foreach (Process processInArray in arrayOfProcesses) processInArray.Dispose();
           }
         }
         catch (Exception ex)

@@ -66,7 +66,7 @@ namespace SecureBackupLibrary
         string password = this[PARAM_PASSWORD].Value;
 
         // Only the WMI path runs here; the returned text carries the OS caption and version per
-        // instance, or the exception message if the connection fails.
+        // instance. A failed connection or shutdown throws, and is logged below as critical.
         ret += this.Execute_WMI(mode, anotherPC, remotePC, user, password);
 
         log = new Log();
@@ -188,7 +188,7 @@ namespace SecureBackupLibrary
         if (password!="") oConn.Password = password;
 
         // When AnotherPC is set and RemotePC is blank, oMs stays null, Connect throws, and the
-        // exception message ends up in the returned text.
+        // exception message ends up in the exception thrown to Execute.
         if (anotherPC != "0")
         {
           if (remotePC.Trim() != "")
@@ -206,8 +206,9 @@ namespace SecureBackupLibrary
         oMs.Connect();
 
         oQuery  = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
-				oSearcher = new ManagementObjectSearcher(oMs, oQuery);
-				foreach (ManagementObject oReturn   in oSearcher.Get())
+				using (oSearcher = new ManagementObjectSearcher(oMs, oQuery))
+				using (ManagementObjectCollection oResults = oSearcher.Get())
+				foreach (ManagementObject oReturn   in oResults)
 				{
 					ret+="Caption=" + oReturn.GetPropertyValue("Caption") + ";";
 					ret+="Version=" + oReturn.GetPropertyValue("Version") + ";" + Environment.NewLine;
@@ -248,18 +249,20 @@ namespace SecureBackupLibrary
                 break;
             }
 
-            // A failure here is swallowed, so the action still reports success with only the OS
-            // info.
             outParams = oReturn.InvokeMethod("Win32Shutdown", inParams, null);
+            // A nonzero return value is the error code of a refused shutdown.
+            if (Convert.ToInt32(outParams["ReturnValue"]) != 0) throw new Exception("codice " + outParams["ReturnValue"]);
           }
-          catch
+          catch (Exception ex)
           {
+            throw new Exception("Win32Shutdown non riuscito: " + ex.Message, ex);
           }
 				}
       }
       catch (Exception ex)
       {
         ret += ex.Message;
+        throw new Exception(ret, ex);
       }
 
       return ret;

@@ -262,8 +262,8 @@ namespace SecureBackupLibrary
 		#endregion //Controller visibility
 
 		/// <summary>
-		/// Despite its name, pToken is a process handle. The returned SID points into a buffer that
-		/// ProcessTokenToSid has already freed.
+		/// Despite its name, pToken is a process handle. The returned SID is a copy that the caller
+		/// frees with Marshal.FreeHGlobal.
 		/// </summary>
 		public static bool DumpUserInfo(IntPtr pToken, out IntPtr SID)
 		{
@@ -304,7 +304,12 @@ namespace SecureBackupLibrary
 				if (Result)
 				{
 					tokUser = (AdvApi32.TOKEN_USER)System.Runtime.InteropServices.Marshal.PtrToStructure(tokInfo, typeof(AdvApi32.TOKEN_USER));
-					SID = tokUser.User.Sid;
+					// The SID lies in tokInfo, freed below: it is copied out first.
+					SecurityIdentifier sid = new SecurityIdentifier(tokUser.User.Sid);
+					byte[] sidBytes = new byte[sid.BinaryLength];
+					sid.GetBinaryForm(sidBytes, 0);
+					SID = System.Runtime.InteropServices.Marshal.AllocHGlobal(sidBytes.Length);
+					System.Runtime.InteropServices.Marshal.Copy(sidBytes, 0, SID, sidBytes.Length);
 				}
 				return Result;
 			}
@@ -314,7 +319,7 @@ namespace SecureBackupLibrary
 			}
 			finally
 			{
-				// The buffer is freed on every path, including after SID has been read out of it.
+				// The buffer is freed on every path, after SID has been copied out of it.
 				System.Runtime.InteropServices.Marshal.FreeHGlobal(tokInfo);
 			}
 		}
@@ -336,22 +341,25 @@ namespace SecureBackupLibrary
 			UserName = "";
 			try
 			{
-				Process myProcess = Process.GetProcessById(PID);
-				if (DumpUserInfo(myProcess.Handle, out SIDi))
+				using (Process myProcess = Process.GetProcessById(PID))
 				{
-					AdvApi32.ConvertSidToStringSid(SIDi, ref SID);
-					try
+					if (DumpUserInfo(myProcess.Handle, out SIDi))
 					{
-						// Translate throws for SIDs that have no account mapping; in that case the
-						// user name is left empty.
-						string sUserName = (new SecurityIdentifier(SID)).Translate(typeof(NTAccount)).ToString();
-						UserName = sUserName;
+						AdvApi32.ConvertSidToStringSid(SIDi, ref SID);
+						System.Runtime.InteropServices.Marshal.FreeHGlobal(SIDi);
+						try
+						{
+							// Translate throws for SIDs that have no account mapping; in that case the
+							// user name is left empty.
+							string sUserName = (new SecurityIdentifier(SID)).Translate(typeof(NTAccount)).ToString();
+							UserName = sUserName;
+						}
+						catch
+						{
+						}
 					}
-					catch
-					{
-					}
+					return myProcess.ProcessName;
 				}
-				return myProcess.ProcessName;
 			}
 			catch
 			{
@@ -363,11 +371,12 @@ namespace SecureBackupLibrary
 		{
 			// Returns the executable path of the first result with a non-empty owner; it returns
 			// "" when no process matches or no path is available.
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessID=" + PID);
 			String workingDir = "";
 			UserName = "";
 			String[] OwnerInfo;
-			foreach (ManagementObject mo in searcher.Get())
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessID=" + PID))
+			using (ManagementObjectCollection processes = searcher.Get())
+			foreach (ManagementObject mo in processes)
 			{
 				OwnerInfo = new String[2];
 				// GetOwner fills the array in place: index 0 is the user, index 1 the domain.

@@ -179,9 +179,8 @@ namespace SecureBackupLibrary
                 // not report a date failure in the summary.
                 bool conditionMatched = true;
                 DateTime fileDate, referenceTime;
-                // An empty or unknown check mode matches no case, so warningLevel stays Normal and
-                // the jump count is kept as configured, although the parameter label says it
-                // should skip zero actions.
+                // An empty or unknown check mode matches no case, so warningLevel stays Normal and,
+                // as the parameter label says, zero actions are skipped.
                 switch (sCheckMode)
                 {
                     case PARAM_CHECKMODE_notexists:
@@ -245,6 +244,9 @@ namespace SecureBackupLibrary
                         }
                         else
                             iJumpNextActions = 0;
+                        break;
+                    default:
+                        iJumpNextActions = 0;
                         break;
                 }
 

@@ -43,7 +43,7 @@ namespace SecureBackupLibrary {
         /// <param name="parent">Task proprietario</param>
         public Action_Test_HTTP(Task parent)
             : base(parent) {
-                alfabeto = new string[] { "0", "1", "*", "+", "!", "and", "or", "not", "[", "]" };
+                alfabeto = new string[] { "0", "1", "*", "+", "!", "-", "and", "or", "not", "[", "]" };
             Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_URL, "URL da verificare", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":600|" + Parameter.OPTIONAL_PARAM__BREAKFLOW));
             Parameters.Add(new Parameter(this, EParameterType.Text, PARAM_KEYS, "Parole chiave (operatori: and or not * + ! - ) es: [[key A] and not [key B]] or [key 1] -> ('key A' e non 'key B') oppure 'key 1'", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":600|" + Parameter.OPTIONAL_PARAM__MULTILINE + "|" + Parameter.OPTIONAL_PARAM__HEIGHT + ":100|" + Parameter.OPTIONAL_PARAM__BREAKFLOW));
             Parameters.Add(new Parameter(this, EParameterType.Enum, PARAM_CHECKMODE, "Controllo risultato (altrimenti: log 'Normale' e salta 0 azioni)", "", true, Parameter.OPTIONAL_PARAM__WIDTH + ":300|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_NoKeys + ":Non controllare il risultato:|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_KeysOk + ":Se le parole chiave sono confermate:|" + Parameter.OPTIONAL_PARAM__ENUM + ":" + PARAM_CHECKMODE__Value_KeysKo + ":Se le parole chiave NON sono confermate:"));
@@ -99,13 +99,16 @@ namespace SecureBackupLibrary {
         /// </summary>
         private string Execute_ClearExpression(string expression) {
             expression = expression.ToLower().Replace(" ", "");
-            string toReplace = expression;
-            // After this step, toReplace holds only the characters that don't belong to any word
-            // or symbol in alfabeto. The words are removed as whole strings first, so the letters
-            // of "and", "or" and "not" are never stripped on their own.
-            for (int X = 0; X < alfabeto.Length; X++) toReplace = toReplace.Replace(alfabeto[X], "");
-            for (int X = 0; X < toReplace.Length; X++) expression = expression.Replace("" + toReplace[X], "");
-            return expression;
+            string cleared = "";
+            // The text is read left to right: a word or symbol of alfabeto is kept whole, any
+            // other character is dropped, so stray letters never cut into "and", "or" or "not".
+            for (int X = 0; X < expression.Length; ) {
+                int W = 0;
+                while (W < alfabeto.Length && string.CompareOrdinal(expression, X, alfabeto[W], 0, alfabeto[W].Length) != 0) W++;
+                if (W < alfabeto.Length) { cleared += alfabeto[W]; X += alfabeto[W].Length; }
+                else X++;
+            }
+            return cleared;
         }
 
         private string Execute_Calculate(string expression) {
@@ -172,13 +175,12 @@ namespace SecureBackupLibrary {
                 request = (HttpWebRequest)WebRequest.Create(url);
                 request.Method = "GET";
                 request.UserAgent = "Dalnevia SecureBackup Robot";
-                response = (HttpWebResponse)request.GetResponse();
-                responseStream = response.GetResponseStream();
-                reader = new StreamReader(responseStream, enc);
                 // The page and, further on, the keys are both lowercased, so the key match ignores
-                // case.
-                rawPage = reader.ReadToEnd().ToLower();
-                reader.Close(); responseStream.Close(); response.Close();
+                // case. The connection is closed also when reading fails.
+                using (response = (HttpWebResponse)request.GetResponse())
+                using (responseStream = response.GetResponseStream())
+                using (reader = new StreamReader(responseStream, enc))
+                    rawPage = reader.ReadToEnd().ToLower();
                 log = new Log();
                 log.Level = ELogLevel_Level.Normal;
                 log.Detail = ELogLevel_Detail.Detail;

@@ -108,11 +108,13 @@ namespace SecureBackupLibrary
                 // Create a buffer of 32 bytes of data to be transmitted.
                 string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
                 byte[] buffer = Encoding.ASCII.GetBytes(data);
-                int timeout = 120;
+                // Ping.Send's own default: a slow reply is a round trip, not an unreachable host.
+                int timeout = 5000;
 
 
                 long roundtriptime = -1;
-                PingReply reply = pingSender.Send(remotePC, timeout, buffer, options);
+                PingReply reply;
+                using (pingSender) reply = pingSender.Send(remotePC, timeout, buffer, options);
                 if (reply.Status == IPStatus.Success)
                     roundtriptime = reply.RoundtripTime;
                 

@@ -74,9 +74,9 @@ namespace SecureBackupLibrary
             
             for (int i = 0; i < maskSplit.Length; i++)
             {
-                // Each search starts just after the position of the previous fragment's match.
-                // This is what makes fragments count only in mask order: "a*b" matches "xaxb" but
-                // not "xbxa".
+                // Each search starts just after the end of the previous fragment's match.
+                // This is what makes fragments count only in mask order, without overlapping:
+                // "a*b" matches "xaxb" but not "xbxa".
                 fLength = f.IndexOf(maskSplit[i], fLength+1);
                 
                 if (fLength < 0)
@@ -84,6 +84,7 @@ namespace SecureBackupLibrary
                     result = false;
                     break;
                 }
+                fLength += maskSplit[i].Length - 1;
             }
 
             // Anchoring needs at least one fragment. A mask of "$" alone is left unanchored and
@@ -149,9 +150,10 @@ namespace SecureBackupLibrary
 
         /// <summary>
         /// Same age rule as the .NET version, but it reads the time from an already collected find
-        /// record and avoids a second call to the file system.
+        /// record and avoids a second call to the file system. fullPath is the record's file, which
+        /// gets the stamp when its time cannot be read.
         /// </summary>
-        public static bool MatchFile_WIN32(WIN32_FIND_DATA file, Parameter_Age minAge, Parameter_Age maxAge)
+        public static bool MatchFile_WIN32(string fullPath, WIN32_FIND_DATA file, Parameter_Age minAge, Parameter_Age maxAge)
         {
             bool result = true;
             DateTime reference;
@@ -168,7 +170,7 @@ namespace SecureBackupLibrary
                 catch (ArgumentOutOfRangeException e)
                 {
                     DateTime now = DateTime.Now;
-                    System.IO.File.SetLastWriteTime(file.cAlternate, now);
+                    System.IO.File.SetLastWriteTime(fullPath, now);
                     result = now < reference;
                 }
             }
@@ -185,7 +187,7 @@ namespace SecureBackupLibrary
                 catch (ArgumentOutOfRangeException e)
                 {
                     DateTime now = DateTime.Now;
-                    System.IO.File.SetLastWriteTime(file.cAlternate, now);
+                    System.IO.File.SetLastWriteTime(fullPath, now);
                     result = now > reference;
                 }
             }

@@ -187,9 +187,8 @@ namespace SecureBackupLibrary
                     for (int i = 0; i < A.Count; i++)
                     {
                         panel.Controls.Add((Control)A[i]);
-                        // A flow break follows the element at index Classes.Count - 1. With
-                        // Classes.Count links plus one label, this is not always the last item.
-                        if (i==Classes.Count -1 ) 
+                        // A flow break follows the last element (the links plus one label).
+                        if (i==A.Count -1 ) 
                             panel.SetFlowBreak((Control)A[i], true); 
                     }
 
@@ -232,7 +231,7 @@ namespace SecureBackupLibrary
                     {
                         // The match is a substring test on the whole attribute text. For example,
                         // a current class "Semplice" also matches any text containing that word.
-                        if (!opt.Contains(CurrentClass)) (p.Controller as UserControl).Visible = false;
+                        if (!opt.Contains(CurrentClass) && p.Controller != null) (p.Controller as UserControl).Visible = false;
 
                     }
                 }
@@ -340,7 +339,7 @@ namespace SecureBackupLibrary
                 Parameter p = Parameters[i];
                 string opt = p.OptionaAttributes;
 
-                if (opt.Contains("class:"))
+                if (opt.Contains("class:") && p.Controller != null)
                 {
                     (p.Controller as UserControl).Visible = (opt.Contains(L.Text));
                 }

@@ -349,6 +349,9 @@ namespace SecureBackupLibrary
             string[] parts = Value.Split(VALUE_SEPARATOR.ToCharArray());
             if (parts.Length != NUMBER_OF_SUB_VALUES)
                 parts = new string[NUMBER_OF_SUB_VALUES];
+            // A separator inside a sub-value is kept escaped (see CompactSubValues).
+            for (int count = 0; count < parts.Length; count++)
+                if (parts[count] != null) parts[count] = parts[count].Replace("%7C", VALUE_SEPARATOR).Replace("%25", "%");
             return parts;
         }
         private string CompactSubValues(string[] parts)
@@ -358,7 +361,7 @@ namespace SecureBackupLibrary
             {
                 if (count != 0)
                     compactedValue += VALUE_SEPARATOR;
-                compactedValue += parts[count];
+                if (parts[count] != null) compactedValue += parts[count].Replace("%", "%25").Replace(VALUE_SEPARATOR, "%7C");
             }
             return compactedValue;
         }

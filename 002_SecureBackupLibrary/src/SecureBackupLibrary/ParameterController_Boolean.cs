@@ -79,7 +79,7 @@ namespace SecureBackupLibrary
                 attributesList = attributes.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < attributesList.Length; i++)
                 {
-                    if (attributesList[i].Contains(Parameter.OPTIONAL_PARAM__WIDTH + ":"))
+                    if (attributesList[i].ToLower().Contains(Parameter.OPTIONAL_PARAM__WIDTH + ":"))
                     {
                         indexOfAttributesEnd = attributesList[i].IndexOf(':') + 1;
                         // The ':' must not be the first character and must have text after it, so
@@ -104,7 +104,7 @@ namespace SecureBackupLibrary
                 attributesList = attributes.Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
                 for (int i = 0; i < attributesList.Length; i++)
                 {
-                    if (attributesList[i].Contains("tooltip:"))
+                    if (attributesList[i].ToLower().Contains("tooltip:"))
                     {
                         indexOfAttributesEnd = attributesList[i].IndexOf(':') + 1;
                         if (indexOfAttributesEnd > 1 && indexOfAttributesEnd < attributesList[i].Length)

@@ -213,13 +213,14 @@ namespace SecureBackupLibrary
                         description = description + " (" + driveInfo.VolumeLabel + ")";
                     break;
             }
-            e.Graphics.DrawString(
-                description, // TESTO
-                e.Font,
-                new SolidBrush(e.ForeColor),
-                e.Bounds.X + iconRec.Width + 1,
-                e.Bounds.Y);
-            if (e.State == DrawItemState.Focus)
+            using (SolidBrush foreBrush = new SolidBrush(e.ForeColor))
+                e.Graphics.DrawString(
+                    description, // TESTO
+                    e.Font,
+                    foreBrush,
+                    e.Bounds.X + iconRec.Width + 1,
+                    e.Bounds.Y);
+            if ((e.State & DrawItemState.Focus) == DrawItemState.Focus)
                 e.DrawFocusRectangle();
         }       
     }

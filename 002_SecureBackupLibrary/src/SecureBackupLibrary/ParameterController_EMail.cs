@@ -37,7 +37,7 @@ namespace SecureBackupLibrary
             if (!txtText.Text.Contains("@")) return message;
             if (!txtText.Text.Contains(".")) return message;
             if (txtText.Text.Contains(" ")) return message;
-            if (txtText.Text.IndexOf("@") <= 1) return message;
+            if (txtText.Text.IndexOf("@") < 1) return message;
             // The last '.' must come after the first '@', so a dot only before the '@' fails.
             if (txtText.Text.IndexOf("@") > txtText.Text.LastIndexOf(".")) return message;
             if (txtText.Text.Length < 6) return message;

@@ -115,6 +115,7 @@ namespace SecureBackupLibrary
             // Cancel leaves the text as it was.
             if (d.ShowDialog() == DialogResult.OK)
                 txtPath.Text = d.FileName;
+            d.Dispose();
             Environment.CurrentDirectory = path;
         }
 
@@ -149,6 +150,7 @@ namespace SecureBackupLibrary
                 }
                 catch { txtPath.Text += newText; }
             }
+            ph.Dispose();
         }
 
         #endregion

@@ -22,12 +22,12 @@ namespace SecureBackupLibrary
         public void SetValue(string value)
         {
             // A text that does not parse leaves v at 0, which is then clamped into the range like
-            // any other value.
-            int v=0;int.TryParse(value, out v);
+            // any other value. Decimal holds the whole range of the box, beyond 32 bits.
+            decimal v=0;decimal.TryParse(value, out v);
             // Clamping keeps the assignment below within Minimum and Maximum, since NumericUpDown
             // throws when given a value outside that range.
-            if (v < numValue.Minimum) v = (int)numValue.Minimum;
-            if (v > numValue.Maximum) v = (int)numValue.Maximum;
+            if (v < numValue.Minimum) v = numValue.Minimum;
+            if (v > numValue.Maximum) v = numValue.Maximum;
             numValue.Value = v;
         }
 

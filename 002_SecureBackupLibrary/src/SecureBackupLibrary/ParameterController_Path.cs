@@ -98,6 +98,7 @@ namespace SecureBackupLibrary
             d.ShowNewFolderButton = true;
             if (d.ShowDialog() == DialogResult.OK)
                 txtPath.Text = d.SelectedPath;
+            d.Dispose();
             Environment.CurrentDirectory = path;
         }
 
@@ -134,6 +135,7 @@ namespace SecureBackupLibrary
                 }
                 catch { txtPath.Text += newText; }
             }
+            ph.Dispose();
         }
 
         #endregion

@@ -159,11 +159,13 @@ namespace SecureBackupLibrary
             while (i >= 0)
             {
                 i = ret.IndexOf("\n", i);
-                if (i > 0)
+                if (i >= 0)
                 {
                     ret = ret.Substring(i);
                     if (!ret.Contains(SERVICE_NAME))
                         break;
+                    // the text now starts at the line break just cut: the next one is searched after it
+                    i = 1;
                 }
             }
             MessageBox.Show(ret, "Installazione agente", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -248,11 +250,12 @@ namespace SecureBackupLibrary
             while (i >= 0)
             {
                 i = ret.IndexOf("\n", i);
-                if (i > 0)
+                if (i >= 0)
                 {
                     ret = ret.Substring(i);
                     if (!ret.Contains(SERVICE_NAME))
                         break;
+                    i = 1;
                 }
             }
             // The rights output, followed by two blank lines, appears before the install output.

@@ -158,6 +158,7 @@ namespace SecureBackupLibrary
                     txtText.Text += sComposition;
                 }
             }
+            frm.Dispose();
         }
     }
 }

@@ -168,8 +168,9 @@ namespace SecureBackupLibrary
         private string[] GetValues()
         {
             string[] parts = Value.Split(new string[] { VALUE_SEPARATOR }, StringSplitOptions.None);
+            // A value that is not five fields gives five empty ones, which match no date.
             if (parts.Length != NUMBER_OF_SUB_VALUES)
-                parts = new string[NUMBER_OF_SUB_VALUES];
+                parts = Enumerable.Repeat("", NUMBER_OF_SUB_VALUES).ToArray();
             return parts;
         }
 

@@ -77,7 +77,7 @@ namespace SecureBackupLibrary
 
         private void listPlaceholders_SelectedIndexChanged(object sender, EventArgs e)
         {
-            btnOk.Enabled = true;
+            btnOk.Enabled = listPlaceholders.SelectedItems.Count > 0;
         }
 
         private void listPlaceholders_DoubleClick(object sender, EventArgs e)

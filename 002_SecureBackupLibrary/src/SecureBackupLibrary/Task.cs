@@ -211,6 +211,11 @@ namespace SecureBackupLibrary
                 ret.Parameters[i].Value = this.Parameters[i].Value;
                 ret.Parameters[i].Parent = ret;
             }
+            // The cloned parameters carry this task's handlers: the copy's own take their place.
+            ret[PARAM_LIMIT_MODE].ControllerValueChanged -= new ParameterEventHandler(PARAM_LIMIT_MODE_ControllerValueChanged);
+            ret[PARAM_ABORT_OLD_RUNNING_TASK].ControllerValueChanged -= new ParameterEventHandler(PARAM_ABORT_OLD_RUNNING_TASK_ControllerValueChanged);
+            ret[PARAM_LIMIT_MODE].ControllerValueChanged += new ParameterEventHandler(ret.PARAM_LIMIT_MODE_ControllerValueChanged);
+            ret[PARAM_ABORT_OLD_RUNNING_TASK].ControllerValueChanged += new ParameterEventHandler(ret.PARAM_ABORT_OLD_RUNNING_TASK_ControllerValueChanged);
 
             //Classes
             ret.Classes.Clear();
@@ -452,7 +457,8 @@ namespace SecureBackupLibrary
                 {
                     ProcessStartInfo psi = new ProcessStartInfo(f.FullName);
                     psi.WorkingDirectory = f.DirectoryName;
-                    Process.Start(psi);
+                    // only the handle is released: the updater runs on
+                    using (Process.Start(psi)) { }
                 }
             }
             if (ExecuteFinished != null) ExecuteFinished(this, e);
@@ -596,9 +602,10 @@ namespace SecureBackupLibrary
                     Aborted = false;
 
                     // These handlers are added on every Execute. Execute_Next removes
-                    // RunWorkerCompleted at the end of a run, but ProgressChanged is never
-                    // removed, so it gains one more handler each run.
+                    // RunWorkerCompleted at the end of a run; ProgressChanged is removed before it
+                    // is added, so it stays a single handler.
                     bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(Execute_Next);
+                    bw.ProgressChanged -= new ProgressChangedEventHandler(Execute_ProgressChanged);
                     bw.ProgressChanged += new ProgressChangedEventHandler(Execute_ProgressChanged);
                     bw.WorkerReportsProgress = true;
                     bw.WorkerSupportsCancellation = true;
@@ -659,6 +666,15 @@ namespace SecureBackupLibrary
 
             if (0 <= currentBackgroundAction && currentBackgroundAction < ActionList.Count)
             {
+                // An exception that escaped the action's Execute is logged as its critical result.
+                if (e != null && e.Error != null)
+                {
+                    Log L = new Log();
+                    L.Detail = ELogLevel_Detail.Summary;
+                    L.Level = ELogLevel_Level.Critical;
+                    L.Description = ActionList[currentBackgroundAction].ToString() + " - Errore interno:" + e.Error.Message;
+                    ActionList[currentBackgroundAction].AddLog(L);
+                }
                 p = ActionList[currentBackgroundAction][PARAM_LAST_RESULT];
                 p.OnControllerValueChanged(new ParameterEventArgs(p));
 

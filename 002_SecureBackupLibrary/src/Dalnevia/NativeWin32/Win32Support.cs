@@ -31,7 +31,7 @@ namespace Dalnevia.NativeWin32
     {
         public byte AceType;
         public byte AceFlags;
-        public Int32 AceSize;
+        public Int16 AceSize;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct ACL
@@ -58,12 +58,12 @@ namespace Dalnevia.NativeWin32
     public struct BROWSEINFO
     {
         public IntPtr hwndOwner;
-        public Int32 pIDLRoot;
-        public Int32 pszDisplayName;
-        public Int32 lpszTitle;
+        public IntPtr pIDLRoot;
+        public IntPtr pszDisplayName;
+        public IntPtr lpszTitle;
         public Int32 ulFlags;
-        public Int32 lpfnCallback;
-        public Int32 lParam;
+        public IntPtr lpfnCallback;
+        public IntPtr lParam;
         public Int32 iImage;
     }
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
@@ -89,7 +89,7 @@ namespace Dalnevia.NativeWin32
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public struct CBT_CREATEWND
     {
-        public CREATESTRUCT lpcs;
+        public IntPtr lpcs;
         public IntPtr hwndInsertAfter;
     }
 

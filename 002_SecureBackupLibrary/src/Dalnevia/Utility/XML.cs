@@ -54,9 +54,10 @@ namespace Dalnevia.Utility
                 foreach (string value in values)
                     if (value.Trim() != "")
                     {
-                        s+= "<"+key+">";
-                        s+= value;
-                        s+= "</"+key+">";
+                        // Markup in the request is escaped, so it cannot open or close tags.
+                        s+= "<"+System.Security.SecurityElement.Escape(key)+">";
+                        s+= System.Security.SecurityElement.Escape(value);
+                        s+= "</"+System.Security.SecurityElement.Escape(key)+">";
                     }
                     
                 }

@@ -152,11 +152,11 @@ namespace Dalnevia.Net.Mail
                     // The plain view is added before the HTML view; mail clients usually show the
                     // last view they support, so the HTML is preferred.
                     AlternateView PlainView = AlternateView.CreateAlternateViewFromString(sTextBody, System.Text.Encoding.UTF8, "text/plain");
-                    PlainView.TransferEncoding = System.Net.Mime.TransferEncoding.SevenBit;
+                    PlainView.TransferEncoding = System.Net.Mime.TransferEncoding.QuotedPrintable;
                     this.AlternateViews.Add(PlainView);
 
                     AlternateView HtmlView = System.Net.Mail.AlternateView.CreateAlternateViewFromString(this.Body, System.Text.Encoding.UTF8, "text/html");
-                    HtmlView.TransferEncoding = System.Net.Mime.TransferEncoding.SevenBit;
+                    HtmlView.TransferEncoding = System.Net.Mime.TransferEncoding.QuotedPrintable;
                     this.AlternateViews.Add(HtmlView);
 
                     // The content now lives only in the alternate views, so the body is cleared
@@ -246,14 +246,14 @@ namespace Dalnevia.Net.Mail
             ExtractLinkedResources(uri, delay, sBody, out modifiedhtml, out linkedResources);
 
             MemoryStream ms = new MemoryStream();
-            // ASCII encoding turns every non-ASCII character of the page into '?'.
-            byte[] bodyBytes = Encoding.ASCII.GetBytes(modifiedhtml);
+            // The page, read as UTF-8, is sent as UTF-8.
+            byte[] bodyBytes = Encoding.UTF8.GetBytes(modifiedhtml);
             ms.Write(bodyBytes, 0, bodyBytes.Length);
             ms.Position = 0;
 
             Body = plainTextForBody;
 
-            AlternateView hmtlView = new AlternateView(ms, "text/html");
+            AlternateView hmtlView = new AlternateView(ms, "text/html; charset=utf-8");
 
             foreach (LinkedResource linkedres in linkedResources)
             {
@@ -286,7 +286,7 @@ namespace Dalnevia.Net.Mail
             return sBody;
         }
 
-        Stream GetImageStream(Uri uri, int delay, out string contentType)
+        Stream GetImageStream(Uri uri, Uri page, int delay, out string contentType)
         {
             // The wait runs before every image request, so N images add N times delay
             // milliseconds.
@@ -294,7 +294,9 @@ namespace Dalnevia.Net.Mail
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(uri);
             request.MaximumAutomaticRedirections = 4;
             request.MaximumResponseHeadersLength = 4;
-            request.Credentials = CredentialCache.DefaultCredentials;
+            // The account's credentials go only to the page's own server.
+            if (Uri.Compare(uri, page, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0)
+                request.Credentials = CredentialCache.DefaultCredentials;
             request.UserAgent = "Dalnevia SecureBackup Robot";
             HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             Stream receiveStream = response.GetResponseStream();
@@ -352,7 +354,7 @@ namespace Dalnevia.Net.Mail
                     // they are.
                     Uri imageUri = new Uri(uri, imageNameFixed);
 
-                    Stream imageStream = GetImageStream(imageUri, delay, out imageContentType);
+                    Stream imageStream = GetImageStream(imageUri, uri, delay, out imageContentType);
 
                     LinkedResource lr = new LinkedResource(imageStream);
 
@@ -454,9 +456,9 @@ namespace Dalnevia.Net.Mail
                         continue;
                     }
 
-                    // The +1 skips the opening quote; for unquoted values it skips the first
-                    // character of the URL.
-                    int begin = pos + srcname.Length + 1;
+                    // The opening quote, if any, is skipped.
+                    int begin = pos + srcname.Length;
+                    if (begin < html.Length && (html[begin] == '"' || html[begin] == '\'')) begin++;
                     int end = html.IndexOfAny(new char[] { '"', ' ', '\'', '>' }, begin);
 
                     if (end < 0) // found no " ' > after URL!

@@ -85,7 +85,7 @@ namespace Dalnevia.Net.Mail
             {
                 // accoda i messaggi e spedisce in modo Asincrono
                 // con un clone perche' se cambia, crea problemi
-                m_MessagesToSend.Add(m_MailMessage.Clone());
+                lock (m_MessagesToSend) m_MessagesToSend.Add(m_MailMessage.Clone());
 
                 return SendMail_Async();
             }
@@ -101,6 +101,8 @@ namespace Dalnevia.Net.Mail
             MailMessageEx msg;
             if (fromAsync)
             {
+                // la lista è condivisa con il chiamante e con gli altri invii asincroni
+                lock (m_MessagesToSend)
                 if (m_MessagesToSend.Count > 0)
                 {
                     msg = (MailMessageEx)m_MessagesToSend[0];
@@ -120,20 +122,22 @@ namespace Dalnevia.Net.Mail
 
             try
             {
-                SmtpClient mail = new SmtpClient(m_SmptServerName);
-                mail.EnableSsl = m_EnableSSL;
-                mail.Port = m_Port;
-
-                // imposta user e password se specificati
-                if (m_SmtpUser != "" || m_SmtpPassword != "")
+                using (SmtpClient mail = new SmtpClient(m_SmptServerName))
                 {
-                    mail.Credentials = new System.Net.NetworkCredential(m_SmtpUser, m_SmtpPassword);
+                    mail.EnableSsl = m_EnableSSL;
+                    mail.Port = m_Port;
+
+                    // imposta user e password se specificati
+                    if (m_SmtpUser != "" || m_SmtpPassword != "")
+                    {
+                        mail.Credentials = new System.Net.NetworkCredential(m_SmtpUser, m_SmtpPassword);
+                    }
+
+                    mail.DeliveryMethod = SmtpDeliveryMethod.Network;
+
+                    mail.Send(msg);
+                    return true;
                 }
-
-                mail.DeliveryMethod = SmtpDeliveryMethod.Network;
-
-                mail.Send(msg);
-                return true;
 
             }
             catch (Exception ex)

@@ -463,14 +463,14 @@ namespace Dalnevia.Security.SFK
             {
                 if (strCode.Substring(n, 1) == "1")
                 {
-                    strTempRight = strTemp.Substring(n);
-                    strTempLeft = StringSupport.SecureSubstring(strTemp, 0, n - 1);
+                    strTempRight = strTemp.Substring(n + 1);
+                    strTempLeft = StringSupport.SecureSubstring(strTemp, 0, n);
                     strTemp = strTempLeft + "0" + strTempRight;
                 }
                 else
                 {
-                    strTempRight = strTemp.Substring(n);
-                    strTempLeft = StringSupport.SecureSubstring(strTemp, 0, n - 1);
+                    strTempRight = strTemp.Substring(n + 1);
+                    strTempLeft = StringSupport.SecureSubstring(strTemp, 0, n);
                     strTemp = strTempLeft + "1" + strTempRight;
                 }
             }
