@@ -252,6 +252,19 @@ namespace SecureBackupLibrary
         public static string OPTIONAL_PARAM__MAX = "max";
 
         public static string OPTIONAL_PARAM__BREAKFLOW = "breakflow";
+
+        /// <summary>
+        /// In a value made of '|'-joined sub-values, a '|' inside a sub-value is kept as %7C (and
+        /// '%' as %25), so it is not taken for the separator.
+        /// </summary>
+        protected static string EscapeSubValue(string part)
+        {
+            return part == null ? null : part.Replace("%", "%25").Replace("|", "%7C");
+        }
+        protected static string UnescapeSubValue(string part)
+        {
+            return part == null ? null : part.Replace("%7C", "|").Replace("%25", "%");
+        }
     }
     public class Parameter_SMTP : Parameter
     {
@@ -349,9 +362,7 @@ namespace SecureBackupLibrary
             string[] parts = Value.Split(VALUE_SEPARATOR.ToCharArray());
             if (parts.Length != NUMBER_OF_SUB_VALUES)
                 parts = new string[NUMBER_OF_SUB_VALUES];
-            // A separator inside a sub-value is kept escaped (see CompactSubValues).
-            for (int count = 0; count < parts.Length; count++)
-                if (parts[count] != null) parts[count] = parts[count].Replace("%7C", VALUE_SEPARATOR).Replace("%25", "%");
+            for (int count = 0; count < parts.Length; count++) parts[count] = UnescapeSubValue(parts[count]);
             return parts;
         }
         private string CompactSubValues(string[] parts)
@@ -361,7 +372,7 @@ namespace SecureBackupLibrary
             {
                 if (count != 0)
                     compactedValue += VALUE_SEPARATOR;
-                if (parts[count] != null) compactedValue += parts[count].Replace("%", "%25").Replace(VALUE_SEPARATOR, "%7C");
+                compactedValue += EscapeSubValue(parts[count]);
             }
             return compactedValue;
         }

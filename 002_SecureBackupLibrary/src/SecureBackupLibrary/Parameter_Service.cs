@@ -60,9 +60,7 @@ namespace SecureBackupLibrary
             string[] parts = Value.Split(new string[] { VALUE_SEPARATOR }, StringSplitOptions.None);
             if (parts.Length != NUMBER_OF_SUB_VALUES)
                 parts = new string[NUMBER_OF_SUB_VALUES];
-            // A separator inside a sub-value is kept escaped (see CompactSubValues).
-            for (int i = 0; i < parts.Length; i++)
-                if (parts[i] != null) parts[i] = parts[i].Replace("%7C", VALUE_SEPARATOR).Replace("%25", "%");
+            for (int i = 0; i < parts.Length; i++) parts[i] = UnescapeSubValue(parts[i]);
             return parts;
         }
 
@@ -75,7 +73,7 @@ namespace SecureBackupLibrary
                 if (i != 0)
                     newValue += VALUE_SEPARATOR;
 
-                if (parts[i] != null) newValue += parts[i].Replace("%", "%25").Replace(VALUE_SEPARATOR, "%7C");
+                newValue += EscapeSubValue(parts[i]);
             }
 
             return newValue;
