@@ -75,8 +75,7 @@ namespace SecureBackupService
         protected override void OnStart(string[] args)
         {
             base.OnStart(args);
-            TimerCallback tmr = new TimerCallback(timer_TimerCallback);
-            timer = new Timer(tmr);
+            timer = new Timer(new TimerCallback(timer_TimerCallback));
             // The first tick comes after one TIMER_PERIOD, 10 seconds, and then repeats every 10
             // seconds.
             timer.Change(TIMER_PERIOD, TIMER_PERIOD);
@@ -337,7 +336,7 @@ namespace SecureBackupService
 		        if (now != lastTmrCheck)
         	    {
 	                // ferma il timer
-	                timer.Change(-1, -1);
+	                timer.Change(Timeout.Infinite, Timeout.Infinite);
 		            lastTmrCheck = now;
 	    	            // esegue il controllo e l'avvio delle procedure
         	            try
@@ -467,13 +466,13 @@ namespace SecureBackupService
 	                        // 2- se il flag AbortOldRunningTask == FALSE scrive una segnalazione nel log del task target, termina l'attività di verifica per questo task
 	                        //    e resta in attesa della successiva pianificazione. Sarebbe molto difficile o perlomeno complesso lanciare più istanze dello stesso 
                             //    task in esecuzione contemporaneamente.
-	                        if (((ObjectWithParameters)t)["AbortOldRunningTask"].Value == "0")
+	                        if (t["AbortOldRunningTask"].Value == "0")
 	                        {
 	                            Task alreadyRunningTask = null;
 	                            // verifica se il task è già in esecuzione
 	                            if ( ! RunningTasks_TestIfRunnable(t, out alreadyRunningTask))
 	                            {
-	                                string level = ((ObjectWithParameters)t)["LogLevelForRunningTask"].Value;
+	                                string level = t["LogLevelForRunningTask"].Value;
 	                                SecureBackupLibrary.Log log = new SecureBackupLibrary.Log();
 	                                log.Detail = SecureBackupLibrary.ELogLevel_Detail.Detail;
 									// LogLevelForRunningTask is compared with the enum's integer
