@@ -798,45 +798,45 @@ namespace SecureBackup
                         // loading carries on.
                         HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://updates.example/backend/fileversion.aspx?file=securebackup");
                         request.UserAgent = this.Text;
-                        string readed;
+                        string reply;
                         using (WebResponse response = request.GetResponse())
                         using (Stream receiveStream = response.GetResponseStream())
                         using (StreamReader readStream = new StreamReader(receiveStream))
-                            readed = readStream.ReadToEnd();
+                            reply = readStream.ReadToEnd();
 
                         // The reply is expected as "|"-separated entries of the form
                         // "name:version". It is compared in lower case, so the marker check
                         // ignores letter case.
-                        if ((readed != "") && readed.ToLower().Contains("securebackup:"))
+                        if ((reply != "") && reply.ToLower().Contains("securebackup:"))
                         {
-                            string[] ps = Application.ProductVersion.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                            int[] pv = new int[ps.Length];
+                            string[] productParts = Application.ProductVersion.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                            int[] productNumbers = new int[productParts.Length];
                             // Parts that are not numeric stay 0 because TryParse writes 0 on
                             // failure.
-                            for (int i = 0; i < ps.Length; i++) int.TryParse(ps[i], out pv[i]);
-                            string[] vs = readed.ToLower().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
+                            for (int i = 0; i < productParts.Length; i++) int.TryParse(productParts[i], out productNumbers[i]);
+                            string[] onlineEntries = reply.ToLower().Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
 
-                            for (int k = 0; k < vs.Length; k++)
+                            for (int k = 0; k < onlineEntries.Length; k++)
                             {
-                                if (vs[k].Contains(":"))
+                                if (onlineEntries[k].Contains(":"))
                                 {
-                                    string v = vs[k].Substring(vs[k].IndexOf(":") + 1);
-                                    string[] vss = v.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
-                                    int[] vi = new int[vss.Length];
+                                    string onlineVersion = onlineEntries[k].Substring(onlineEntries[k].IndexOf(":") + 1);
+                                    string[] onlineParts = onlineVersion.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+                                    int[] onlineNumbers = new int[onlineParts.Length];
 
-                                    for (int i = 0; i < vss.Length; i++) int.TryParse(vss[i], out vi[i]);
+                                    for (int i = 0; i < onlineParts.Length; i++) int.TryParse(onlineParts[i], out onlineNumbers[i]);
 
                                     // Components are compared pairwise only up to the shorter of
                                     // the two versions. The first component that differs decides:
                                     // greater online shows the label, smaller stops. For example,
                                     // product 1.2.3 against online 1.3.0: index 0 is equal, index 1
                                     // has 3 > 2, so the label shows "1.3.0".
-                                    for (int i = 0; i < vi.Length && i < pv.Length; i++)
+                                    for (int i = 0; i < onlineNumbers.Length && i < productNumbers.Length; i++)
                                     {
-                                        if (vi[i] < pv[i]) break;
-                                        if (vi[i] > pv[i])
+                                        if (onlineNumbers[i] < productNumbers[i]) break;
+                                        if (onlineNumbers[i] > productNumbers[i])
                                         {
-                                            this.lblNewVersion.Text = "Disponibile la versione " + v + "! CLICK per aggiornare";
+                                            this.lblNewVersion.Text = "Disponibile la versione " + onlineVersion + "! CLICK per aggiornare";
                                             this.lblNewVersion.Visible = true;
                                             break;
                                         }
@@ -1153,7 +1153,7 @@ namespace SecureBackup
             /// </summary>
             protected void ShowAgent()
             {
-                bool dis = false;
+                bool stopped = false;
                 ServiceControllerStatus s = (ServiceControllerStatus)(-1);
                 if (this.serviceController != null)
                 {
@@ -1167,7 +1167,7 @@ namespace SecureBackup
                         this.lblAgent.Text = "Agente disattivato";
                         this.btnService_Start.Enabled = true;
                         this.btnService_Stop.Enabled = false;
-                        dis = true;
+                        stopped = true;
                         break;
                     case ServiceControllerStatus.StopPending:
                         this.lblAgent.Text = "Agente in disattivazione...";
@@ -1188,12 +1188,12 @@ namespace SecureBackup
                         this.lblAgent.Text = "Stato agente sconosciuto";
                         this.btnService_Start.Enabled = false;
                         this.btnService_Stop.Enabled = false;
-                        dis = true;
+                        stopped = true;
                         break;
                 }
 
                 //Aggiorna la gestione dell'interfaccia se si passa da/a started/stopped
-                this.AgentStopped = dis;
+                this.AgentStopped = stopped;
                 EnableInterface();
                 ShowToolbar();
 
@@ -1332,28 +1332,28 @@ namespace SecureBackup
                     switch (a.GetActionType())
                     {
                         case "InfoCheckProcess":
-                            s = (a)["JumpNActions"].Value;
+                            s = a["JumpNActions"].Value;
                             break;
                         case "DiskInfo":
-                            s = (a)["JumpNActions"].Value;
+                            s = a["JumpNActions"].Value;
                             break;
                         case "InfoFile":
-                            s = (a)["JumpNActions"].Value;
+                            s = a["JumpNActions"].Value;
                             break;
                         case "FileCounter":
-                            if (a["CheckMode"].Value != "no_control") s = (a)["JumpNActions"].Value;
+                            if (a["CheckMode"].Value != "no_control") s = a["JumpNActions"].Value;
                             break;
                         case "InfoHTTP":
-                            if (a["CheckMode"].Value != "no_keys") s = (a)["JumpNActions"].Value;
+                            if (a["CheckMode"].Value != "no_keys") s = a["JumpNActions"].Value;
                             break;
                         case "InfoPing":
-                            s = (a)["JumpNActions"].Value;
+                            s = a["JumpNActions"].Value;
                             break;
                         case "RemoteDiskInfo":
-                            s = (a)["JumpNActions"].Value;
+                            s = a["JumpNActions"].Value;
                             break;
                         case "TestTaskLogState":
-                            s = (a)["JumpNActions"].Value;
+                            s = a["JumpNActions"].Value;
                             break;
                     }
 
@@ -1585,7 +1585,7 @@ namespace SecureBackup
                 try
                 {
                     if (!this.currentTaskSet.SaveSettings("settings.xml")) throw new IOException("settings.xml");
-                    ((ObjectWithParameters)(this.currentTaskSet)).ValuesChanged = false;
+                    this.currentTaskSet.ValuesChanged = false;
 
                     ShowToolbar();
                 }
@@ -1626,7 +1626,7 @@ namespace SecureBackup
                     this.currentTaskSet.TaskList.Add(t);
 
                 //Ricarica l'interfaccia
-                    ((ObjectWithParameters)(this.currentTaskSet)).ValuesChanged = true;
+                    this.currentTaskSet.ValuesChanged = true;
                     ShowTable(this.currentTaskSet);
                     DataGridViewRow row = this.FindRow(t);
                     if (row != null)
@@ -1667,7 +1667,7 @@ namespace SecureBackup
                     else
                         this.currentTaskSet.TaskList.Add(t);
 
-                    ((ObjectWithParameters)(this.currentTaskSet)).ValuesChanged = true;
+                    this.currentTaskSet.ValuesChanged = true;
 
                     //Ricarica l'interfaccia
                         ShowTable(this.currentTaskSet);
@@ -1684,7 +1684,7 @@ namespace SecureBackup
                 {
                     //Rimuove il task
                     this.currentTaskSet.TaskList.Remove(this.currentTask);
-                    ((ObjectWithParameters)(this.currentTaskSet)).ValuesChanged = true;
+                    this.currentTaskSet.ValuesChanged = true;
 
                     //Ricarica l'interfaccia
                         ShowTable(this.currentTaskSet);
@@ -1782,7 +1782,7 @@ namespace SecureBackup
                             DataGridViewRow row = FindRow(a);
                             this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
 
-                            ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                            this.currentTask.ValuesChanged = true;
 
                         ShowToolbar();
                     }
@@ -1809,7 +1809,7 @@ namespace SecureBackup
                         else
                             this.currentTask.ActionList.Add(a);
 
-                        ((ObjectWithParameters)(this.currentTaskSet)).ValuesChanged = true;
+                        this.currentTaskSet.ValuesChanged = true;
 
                     //Ricarica l'interfaccia
                         ShowTable(this.currentTaskSet);
@@ -1828,7 +1828,7 @@ namespace SecureBackup
                 {
                     //Rimuove l'azione
                     this.currentTask.ActionList.Remove(this.currentAction);
-                    ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                    this.currentTask.ValuesChanged = true;
 
                     //Ricarica l'interfaccia
                         ShowTable(this.currentTaskSet);
@@ -1869,7 +1869,7 @@ namespace SecureBackup
                             DataGridViewRow row = FindRow(this.currentAction);
                             this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
 
-                            ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                            this.currentTask.ValuesChanged = true;
 
                             ShowToolbar();
                     }
@@ -1883,7 +1883,7 @@ namespace SecureBackup
                             {
                                 //Muove l'azione
                                 this.currentTask.ActionList.RemoveAt(idx);
-                                ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                                this.currentTask.ValuesChanged = true;
 
                                 //Muove il task superiore
                                 this.currentTask = this.currentTaskSet.TaskList[idx2 - 1];
@@ -1898,7 +1898,7 @@ namespace SecureBackup
                                 DataGridViewRow row = FindRow(this.currentAction);
                                 this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
 
-                                ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                                this.currentTask.ValuesChanged = true;
 
                                 ShowToolbar();
                             }
@@ -1927,7 +1927,7 @@ namespace SecureBackup
                             ShowTable(this.currentTaskSet);
                             DataGridViewRow row = FindRow(this.currentAction);
                             this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
-                            ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                            this.currentTask.ValuesChanged = true;
 
                             ShowToolbar();
                     }
@@ -1941,7 +1941,7 @@ namespace SecureBackup
                             {
                                 //Muove l'azione
                                 this.currentTask.ActionList.RemoveAt(idx);
-                                ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                                this.currentTask.ValuesChanged = true;
 
                                 //Muove nel task inferiore
                                 this.currentTask = this.currentTaskSet.TaskList[idx2 + 1];
@@ -1953,7 +1953,7 @@ namespace SecureBackup
                                 ShowTable(this.currentTaskSet);
                                 DataGridViewRow row = FindRow(this.currentAction);
                                 this.tblObjects.CurrentCell = row.Cells[tblObjects_colName];
-                                ((ObjectWithParameters)(this.currentTask)).ValuesChanged = true;
+                                this.currentTask.ValuesChanged = true;
 
                                 ShowToolbar();
                             }

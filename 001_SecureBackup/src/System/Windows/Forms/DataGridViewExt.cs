@@ -63,7 +63,7 @@ namespace System.Windows.Forms
                 {
                     comparedSelectionChangingHandler = localSelectionChangingHandler;
                     DataGridViewExt.SelectionChangingHandler combinedSelectionChangingHandler =
-                        (DataGridViewExt.SelectionChangingHandler)Delegate.Combine((Delegate)comparedSelectionChangingHandler, (Delegate)value);
+                        (DataGridViewExt.SelectionChangingHandler)Delegate.Combine(comparedSelectionChangingHandler, value);
                     localSelectionChangingHandler =
                         System.Threading.Interlocked.CompareExchange<DataGridViewExt.SelectionChangingHandler>(ref this.selectionChangingHandler,
                                                                                        combinedSelectionChangingHandler,
@@ -80,7 +80,7 @@ namespace System.Windows.Forms
                 {
                     comparedSelectionChangingHandler = localSelectionChangingHandler;
                     DataGridViewExt.SelectionChangingHandler combinedSelectionChangingHandler =
-                        (DataGridViewExt.SelectionChangingHandler)Delegate.Remove((Delegate)comparedSelectionChangingHandler, (Delegate)value);
+                        (DataGridViewExt.SelectionChangingHandler)Delegate.Remove(comparedSelectionChangingHandler, value);
                     localSelectionChangingHandler =
                         System.Threading.Interlocked.CompareExchange<DataGridViewExt.SelectionChangingHandler>(ref this.selectionChangingHandler,
                                                                                        combinedSelectionChangingHandler,
