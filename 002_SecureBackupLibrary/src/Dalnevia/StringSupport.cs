@@ -439,7 +439,7 @@ namespace Dalnevia
             // 1024. Example: 1536000 bytes gives 1500 KB, then 1.5 MB; exactly 1024 bytes stays
             // "1024 B". Number formatting follows the current culture.
             string result = bytes + " B";
-            double tempSize = (double)bytes;
+            double tempSize = bytes;
             if (tempSize > 1024) { tempSize = Math.Round((tempSize / 1024.0), 1); result = tempSize + " KB"; }
             if (tempSize > 1024) { tempSize = Math.Round((tempSize / 1024.0), 1); result = tempSize + " MB"; }
             if (tempSize > 1024) { tempSize = Math.Round((tempSize / 1024.0), 1); result = tempSize + " GB"; }

@@ -695,7 +695,7 @@ namespace SecureBackupLibrary
                             // Split del file di backup se necessario
                             if (splitSize > 0)
                             {
-                                if (zipOutputStream.Length > (long)splitSize)
+                                if (zipOutputStream.Length > splitSize)
                                 {
                                     zipFileProgressive++;
                                     string fileDestination3 = "";

@@ -200,7 +200,7 @@ namespace SecureBackupLibrary
                 (Parameter_Age)this[PARAM_FILE_FILTER_AGEMIN],
                 (Parameter_Age)this[PARAM_FILE_FILTER_AGEMAX],
                 (Parameter_FileFlag)this[PARAM_FILE_FILTER_ARCHIVE_FLAG],
-                ref reportMultiPathWarning, (Action__Base)this, worker, lastResult,
+                ref reportMultiPathWarning, this, worker, lastResult,
                 out subdirectories, false);
 
             // A null list means the selection step already stopped, for example on an abort.

@@ -380,7 +380,7 @@ namespace SecureBackupLibrary
 			{
 				OwnerInfo = new String[2];
 				// GetOwner fills the array in place: index 0 is the user, index 1 the domain.
-				mo.InvokeMethod("GetOwner", (object[])OwnerInfo);
+				mo.InvokeMethod("GetOwner", OwnerInfo);
 				UserName = OwnerInfo[0];
 				if (UserName != "")
 				{

@@ -142,7 +142,7 @@ namespace SecureBackupLibrary
                 // A drive reporting zero total size would divide by zero; throwing sends it to the
                 // critical error path.
                 if (totalSpace != 0)
-                    freePerc = 100 * (double)freeSpace / (double)totalSpace;
+                    freePerc = 100 * (double)freeSpace / totalSpace;
                 else
                     throw new Exception("TotalSpace = 0");
 
@@ -220,7 +220,7 @@ namespace SecureBackupLibrary
 
 
                 // Assegno il valore che indica il successo o insuccesso finale dell'operazione
-                e.Result = (bool)true;
+                e.Result = true;
             }
             catch (Exception ex)
             {
@@ -231,7 +231,7 @@ namespace SecureBackupLibrary
                 AddLog(log);
 
                 // Assegno il valore che indica il fallimento dell'operazione
-                e.Result = (bool)false;
+                e.Result = false;
             }
             catch
             {
@@ -242,7 +242,7 @@ namespace SecureBackupLibrary
                 AddLog(log);
 
                 // Assegno il valore che indica il fallimento dell'operazione
-                e.Result = (bool)false;
+                e.Result = false;
             }
         }
 

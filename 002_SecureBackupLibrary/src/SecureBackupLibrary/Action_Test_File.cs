@@ -281,7 +281,7 @@ namespace SecureBackupLibrary
                 AddLog(log);
 
                 // Assegno il valore che indica il successo o insuccesso finale dell'operazione
-                e.Result = (bool)true;
+                e.Result = true;
             }
             catch (Exception ex)
             {
@@ -292,7 +292,7 @@ namespace SecureBackupLibrary
                 AddLog(log);
 
                 // Assegno il valore che indica il fallimento dell'operazione
-                e.Result = (bool)false;
+                e.Result = false;
             }
             catch
             {
@@ -303,7 +303,7 @@ namespace SecureBackupLibrary
                 AddLog(log);
 
                 // Assegno il valore che indica il fallimento dell'operazione
-                e.Result = (bool)false;
+                e.Result = false;
             }
         }
 

@@ -94,7 +94,7 @@ namespace SecureBackupLibrary
                 double freePerc = 0;
                 // A zero total size would divide by zero, so it is reported as an error instead.
                 if (totalNumberOfBytes != 0)
-                    freePerc = 100 * ((double)totalNumberOfFreeBytes / (double)totalNumberOfBytes);
+                    freePerc = 100 * ((double)totalNumberOfFreeBytes / totalNumberOfBytes);
                 else
                     throw new System.Exception("TotalSpace = 0");
 

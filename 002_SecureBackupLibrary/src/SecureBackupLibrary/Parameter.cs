@@ -167,7 +167,7 @@ namespace SecureBackupLibrary
             try
             {
                 if (controller == null)
-                    controller = (IParameterController)new ParameterController_Text();
+                    controller = new ParameterController_Text();
 
                 if (controller != null)
                 {

@@ -171,18 +171,18 @@ namespace SecureBackupLibrary
             else
             if (totalBytes < MB_BYTES)
             {
-                value = (int)Math.Ceiling((double)totalBytes / (double)KB_BYTES);
+                value = (int)Math.Ceiling((double)totalBytes / KB_BYTES);
                 unit = ESize_Unit.KByte;
             }
             else
             if (totalBytes < GB_BYTES)
             {
-                value = (int)Math.Ceiling((double)totalBytes / (double)MB_BYTES);
+                value = (int)Math.Ceiling((double)totalBytes / MB_BYTES);
                 unit = ESize_Unit.MByte;
             }
             else
             {
-                value = (int)Math.Ceiling((double)totalBytes / (double)GB_BYTES);
+                value = (int)Math.Ceiling((double)totalBytes / GB_BYTES);
                 unit = ESize_Unit.GByte;
             }
         }

@@ -126,10 +126,10 @@ namespace SecureBackupLibrary
                                     string[] infoAction = fileContent[j].Split('|');
                                     if (infoAction.Length == 2)
                                     {
-                                        if (infoAction[0] == ((Action__Base)ActionList[i]).GetActionType())
+                                        if (infoAction[0] == ActionList[i].GetActionType())
                                         {
-                                            ret |= (((Action__Base)ActionList[i])[PARAM_LAST_RESULT].Value != infoAction[1]);
-                                            ((Action__Base)ActionList[i])[PARAM_LAST_RESULT].Value = infoAction[1];
+                                            ret |= (ActionList[i][PARAM_LAST_RESULT].Value != infoAction[1]);
+                                            ActionList[i][PARAM_LAST_RESULT].Value = infoAction[1];
                                         }
                                     }
                                 }
@@ -159,7 +159,7 @@ namespace SecureBackupLibrary
             sb.AppendLine(this[PARAM_LAST_START].Value + "|" + this[PARAM_LAST_EXECUTION].Value + "|" + this[PARAM_LAST_RESULT].Value+"|PID:"+Process.GetCurrentProcess().Id);
             for (int i = 0; i < ActionList.Count; i++)
             {
-                Action__Base aa=(Action__Base)ActionList[i];
+                Action__Base aa=ActionList[i];
                 sb.AppendLine(aa.GetActionType() + "|" + aa[PARAM_LAST_RESULT].Value);
             }
             try
@@ -283,7 +283,7 @@ namespace SecureBackupLibrary
             bool ret = true;
             for (int i = 0; i < Parameters.Count; i++)
             {
-                ret &= ((Parameter)Parameters[i]).LoadSettings(ref xmlNode);
+                ret &= Parameters[i].LoadSettings(ref xmlNode);
             }
 
             XmlNode actionsNode = xmlNode["Actions"];
@@ -318,13 +318,13 @@ namespace SecureBackupLibrary
 
             for (int i = 0; i < Parameters.Count; i++)
             {
-                ((Parameter)Parameters[i]).SaveSettings(ref xmlElement);
+                Parameters[i].SaveSettings(ref xmlElement);
             }
 
             XmlElement actionListNode = xmlElement.OwnerDocument.CreateElement("", "Actions", "");
             for (int i = 0; i < ActionList.Count; i++)
             {
-                Action__Base a = (Action__Base)ActionList[i];
+                Action__Base a = ActionList[i];
                 XmlElement actionNode = xmlElement.OwnerDocument.CreateElement("", "Action", "");
                 a.SaveSettings(ref actionNode);
                 actionListNode.AppendChild(actionNode);
@@ -477,14 +477,14 @@ namespace SecureBackupLibrary
                 {
                     for (int i = 0; i < ActionList.Count; i++)
                     {
-                        if (((Action__Base)ActionList[i]).ValuesChanged) return true;
+                        if (ActionList[i].ValuesChanged) return true;
                     }
                 }
                 return false;
             }
             set
             {
-                for (int i = 0; i < ActionList.Count; i++) ((Action__Base)ActionList[i]).ValuesChanged = value;
+                for (int i = 0; i < ActionList.Count; i++) ActionList[i].ValuesChanged = value;
                 base.ValuesChanged = value;
             }
         }
@@ -594,7 +594,7 @@ namespace SecureBackupLibrary
                 {
                     ((Parameter_DateTime)this[PARAM_LAST_START]).Value_DateTime = DateTime.Now;
                     this[PARAM_LAST_RESULT].Value = "Task avviato il " + DateTime.Now.ToString("dd/MM/yy HH:mm:ss");
-                    for (int i = 0; i < ActionList.Count; i++) ((Action__Base)ActionList[i])[PARAM_LAST_RESULT].Value = "";
+                    for (int i = 0; i < ActionList.Count; i++) ActionList[i][PARAM_LAST_RESULT].Value = "";
 
                     //Aggiorno asap i valori per le clone actions
                     System.Threading.Thread.Sleep(0);
@@ -678,7 +678,7 @@ namespace SecureBackupLibrary
                 p = ActionList[currentBackgroundAction][PARAM_LAST_RESULT];
                 p.OnControllerValueChanged(new ParameterEventArgs(p));
 
-                bw.DoWork -= new DoWorkEventHandler(((Action__Base)ActionList[currentBackgroundAction]).Execute);
+                bw.DoWork -= new DoWorkEventHandler(ActionList[currentBackgroundAction].Execute);
             }
 
             //utile per ignorare azioni successive in caso di errore (avendo inserito azione di info prima dell'operazione specificata)
@@ -687,7 +687,7 @@ namespace SecureBackupLibrary
                 currentBackgroundAction++;
                 for (; currentBackgroundAction < ActionList.Count; currentBackgroundAction++)
                 {//nb: auto-modificatosi durante esecuzione
-                    string a = ((Action__Base)ActionList[currentBackgroundAction]).GetActionType().ToLower();
+                    string a = ActionList[currentBackgroundAction].GetActionType().ToLower();
                     if (a.StartsWith("log") && !a.Contains("clear"))
                     {//abbiamo proseguire per l'eventuale aggiornamento log
                         break;
@@ -696,7 +696,7 @@ namespace SecureBackupLibrary
             }
             else if (0 <= currentBackgroundAction && currentBackgroundAction < ActionList.Count)
             {
-                switch (((Action__Base)ActionList[currentBackgroundAction]).GetActionType())
+                switch (ActionList[currentBackgroundAction].GetActionType())
                 {
                     // For check actions, a result containing "Salto le prossime ... azioni" skips
                     // that many following actions. The digits between the two markers are joined
@@ -712,7 +712,7 @@ namespace SecureBackupLibrary
                     case "TestTaskLogState":
                         string i = "";
                         string n = "";
-                        switch (((Action__Base)ActionList[currentBackgroundAction]).GetActionType())
+                        switch (ActionList[currentBackgroundAction].GetActionType())
                         {
                             case "InfoCheckProcess": i = "Salto le prossime"; n = "azioni"; break;
                             case "DiskInfo": i = "Salto le prossime"; n = "azioni"; break;
@@ -723,7 +723,7 @@ namespace SecureBackupLibrary
                             case "RemoteDiskInfo": i = "Salto le prossime"; n = "azioni"; break;
                             case "TestTaskLogState": i = "Salto le prossime"; n = "azioni"; break;
                         }
-                        string r = ((Action__Base)ActionList[currentBackgroundAction])[PARAM_LAST_RESULT].Value;
+                        string r = ActionList[currentBackgroundAction][PARAM_LAST_RESULT].Value;
                         if (r.Contains(i))
                         {
                             string number = "";
@@ -766,14 +766,14 @@ namespace SecureBackupLibrary
                 p.OnControllerValueChanged(new ParameterEventArgs(p));
 
                 //sarebbe bene impostare il parent, qualora il task specifico, non vi condividesse la classe stessa (es: CloneRestore)
-                ((Action__Base)ActionList[currentBackgroundAction]).Parent = this;
+                ActionList[currentBackgroundAction].Parent = this;
 
                 //Aggiorno asap i valori per le clone actions
                 System.Threading.Thread.Sleep(0);
 
                 // Exactly one action's Execute is attached to DoWork while it runs. It is detached
                 // in the next call to Execute_Next.
-                bw.DoWork += new DoWorkEventHandler(((Action__Base)ActionList[currentBackgroundAction]).Execute);
+                bw.DoWork += new DoWorkEventHandler(ActionList[currentBackgroundAction].Execute);
                 bw.RunWorkerAsync();
             }
             else
@@ -787,7 +787,7 @@ namespace SecureBackupLibrary
                 int n = 0, r = 0, l = 0, k = 0;
                 for (int j = 0; j < i; j++)
                 {
-                    Log LL = (Log)LogList[j];
+                    Log LL = LogList[j];
                     if (LL.Detail == ELogLevel_Detail.Summary)
                     {
                         switch (LL.Level)

@@ -27,14 +27,14 @@ namespace Dalnevia.Net.Mail
             {
                 if (i >= 0)
                 {
-                    oMessageEx.AlternateViews.Add((AlternateView)AlternateViews[i]);
+                    oMessageEx.AlternateViews.Add(AlternateViews[i]);
                     throw new Exception("Clone not yet implemented for AlternateViews");
                 }
             }
 
             for (i = 0; i < this.Attachments.Count; i++)
             {
-                oMessageEx.Attachments.Add((Attachment)Attachments[i]);
+                oMessageEx.Attachments.Add(Attachments[i]);
                 if (i >= 0)
                     throw new Exception("Clone not yet implemented for Attachments");
             }
