@@ -201,8 +201,8 @@ namespace SecureBackupLibrary
                 bool includeSubDir = (this[PARAM_RECURSIVE].Value != "0");
                 bool createDir = (this[PARAM_DESTINATION_CREATE].Value != "0");
                 bool overwrite = (this[PARAM_OVERWRITE].Value != "0");
-                EFileFlag oldVaultArchive = ((Parameter_FileFlag)this[PARAM_FILE_OLDFILE_ARCHIVE_FLAG]).Value_ArchiveFlag;
-                EFileFlag newVaultReadOnly = ((Parameter_FileFlag)this[PARAM_FILE_NEWFILE_READONLY_FLAG]).Value_ArchiveFlag;
+                EFileFlag oldFileArchiveFlag = ((Parameter_FileFlag)this[PARAM_FILE_OLDFILE_ARCHIVE_FLAG]).Value_ArchiveFlag;
+                EFileFlag newFileReadOnlyFlag = ((Parameter_FileFlag)this[PARAM_FILE_NEWFILE_READONLY_FLAG]).Value_ArchiveFlag;
                 // Esegue un preprocessing preliminare dei parametri di origine/destinazione
 
                 String sourcePath = ReplacePlaceholders(this[PARAM_PATH_SOURCE].Value, DateTime.Now);
@@ -283,22 +283,22 @@ namespace SecureBackupLibrary
                 length = sourcePath.Length;
 
                 #region gestione ricorsione
-                bool errorVaultRemote = false;
+                bool subFolderAccessError = false;
                 // Filtering by name masks, age and the archive flag happens inside SelectFiles.
-                // errorVaultRemote is set there when subfolders could not be read, and it is only
+                // subFolderAccessError is set there when subfolders could not be read, and it is only
                 // reported in the summary.
                 DynamicArray<String> selFiles = FileSupport.SelectFiles(fileManager, inputDir, includeSubDir
                     , (Parameter_MaskFilename)this[PARAM_FILE_FILTER_FILENAME_INCLUDE]
                     , (Parameter_MaskFilename)this[PARAM_FILE_FILTER_FILENAME_EXCLUDE]
                     , (Parameter_Age)this[PARAM_FILE_FILTER_AGEMIN]
                     , (Parameter_Age)this[PARAM_FILE_FILTER_AGEMAX]
-                    , (Parameter_FileFlag)this[PARAM_FILE_FILTER_ARCHIVE_FLAG], ref errorVaultRemote, this, worker, parLastResult);
+                    , (Parameter_FileFlag)this[PARAM_FILE_FILTER_ARCHIVE_FLAG], ref subFolderAccessError, this, worker, parLastResult);
                 // A null selection ends the step here without setting e.Result or writing a
                 // summary.
                 if (selFiles == null) return;
                 #endregion
-                bool errorOldVaultArchive = false;
-                bool errorNewVaultReadOnly = false;
+                bool errorOldFileArchiveFlag = false;
+                bool errorNewFileReadOnlyFlag = false;
                 int base_progress = 0;
                 int copied = 0;
                 int ignored = 0;
@@ -393,9 +393,9 @@ namespace SecureBackupLibrary
                         {
                             // The archive flag is set on the source file, not the copy. It runs
                             // for files that were skipped as unchanged as well as for files just
-                            // copied. A failure here sets errorOldVaultArchive but does not
+                            // copied. A failure here sets errorOldFileArchiveFlag but does not
                             // increment failed, so the file stays counted as copied or checked.
-                            switch (oldVaultArchive)
+                            switch (oldFileArchiveFlag)
                             {
                                 case EFileFlag.DontUse:
                                     break;
@@ -414,7 +414,7 @@ namespace SecureBackupLibrary
                             log.Level = ELogLevel_Level.Critical;
                             log.Description = "Impossibile impostare l'attributo del file '" + selFiles[i] + "' Errore:" + ex.Message;
                             AddLog(log);
-                            errorOldVaultArchive = true;
+                            errorOldFileArchiveFlag = true;
                         }
 
                         // reimposta se necessario flag 'sola_lettura'
@@ -422,15 +422,15 @@ namespace SecureBackupLibrary
                         {
                             // The read-only flag is set on the destination file. With DontUse the
                             // copy keeps whatever attribute the copy operation gave it. A failure
-                            // raises errorNewVaultReadOnly and leaves the counts alone.
-                            switch (newVaultReadOnly)
+                            // raises errorNewFileReadOnlyFlag and leaves the counts alone.
+                            switch (newFileReadOnlyFlag)
                             {
                                 case EFileFlag.DontUse:
                                     break;
                                 case EFileFlag.Unchecked:
                                 case EFileFlag.Checked:
                                     String path = newFilename;
-                                    switch (newVaultReadOnly)
+                                    switch (newFileReadOnlyFlag)
                                     {
                                         case EFileFlag.Unchecked:
                                             FileSupport.SetFileAttribute_SingleBit(path, FileAttributes.ReadOnly, false, fileManager);
@@ -449,7 +449,7 @@ namespace SecureBackupLibrary
                             log.Level = ELogLevel_Level.Critical;
                             log.Description = "Impossibile impostare l'attributo del file '" + newFilename + "' Errore:" + ex.Message;
                             AddLog(log);
-                            errorNewVaultReadOnly = true;
+                            errorNewFileReadOnlyFlag = true;
                         }
                     }
                     catch (Exception ex)
@@ -492,17 +492,17 @@ namespace SecureBackupLibrary
                 log.Description += " in '" + destPath + "'";
                 // Each error flag raises the summary to Critical and appends its note. e.Result
                 // stays true as long as the loop completed.
-                if (errorVaultRemote)
+                if (subFolderAccessError)
                 {
                     log.Level = ELogLevel_Level.Critical;
                     log.Description += " (Errore di accesso alle sottocartelle)";
                 }
-                if (errorOldVaultArchive)
+                if (errorOldFileArchiveFlag)
                 {
                     log.Level = ELogLevel_Level.Critical;
                     log.Description += " (Errore di impostazione attributi su file originale)";
                 }
-                if (errorNewVaultReadOnly)
+                if (errorNewFileReadOnlyFlag)
                 {
                     log.Level = ELogLevel_Level.Critical;
                     log.Description += " (Errore di impostazione attributi su file copiato)";

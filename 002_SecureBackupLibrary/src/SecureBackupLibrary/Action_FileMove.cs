@@ -130,7 +130,7 @@ namespace SecureBackupLibrary {
                 // Placeholders in both paths are resolved against the current date. For example,
                 // "[YEAR-1D]" gives yesterday's year.
                 string originalInPath = ReplacePlaceholders(this[PARAM_PATH_SOURCE].Value, DateTime.Now);
-                int rigaLenght = originalInPath.Length;
+                int sourcePathLength = originalInPath.Length;
                 string originalOutPath = ReplacePlaceholders(this[PARAM_PATH_DESTINATION].Value, DateTime.Now);
                 string inPath = originalInPath;
                 if (!FileSupport.DirectoryExists(inPath, fileManagerType)) {
@@ -187,7 +187,7 @@ namespace SecureBackupLibrary {
                 }
                 inPath = originalInPath;
                 outPath = originalOutPath;
-                rigaLenght = inPath.Length;
+                sourcePathLength = inPath.Length;
                 bool forbiddenErrors = false;
                 DynamicArray<string> files = FileSupport.SelectFiles(fileManagerType, inPath, recursive, (Parameter_MaskFilename)this[PARAM_FILE_FILTER_FILENAME_INCLUDE], (Parameter_MaskFilename)this[PARAM_FILE_FILTER_FILENAME_EXCLUDE], (Parameter_Age)this[PARAM_FILE_FILTER_AGEMIN], (Parameter_Age)this[PARAM_FILE_FILTER_AGEMAX], (Parameter_FileFlag)this[PARAM_FILE_FILTER_ARCHIVE_FLAG], ref forbiddenErrors, this, worker, lastResult);
                 // A null list ends the action without setting e.Result and without writing a
@@ -205,7 +205,7 @@ namespace SecureBackupLibrary {
                     // The destination path is the destination root plus the part of the source
                     // path that follows the source root. For example, with source "C:\a" (length
                     // 4) and file "C:\a\x\f.txt", the result is outPath + "\x\f.txt".
-                    fileOutPath = outPath + files[X].Substring(rigaLenght);
+                    fileOutPath = outPath + files[X].Substring(sourcePathLength);
                     directoryOutPath = FileSupport.GetDirectoryName(files[X], fileManagerType);
                     numFilesCheckAbort++;
                     // Progress is reported and abort is tested only every 5th file, which keeps

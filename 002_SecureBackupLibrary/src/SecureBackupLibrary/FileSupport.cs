@@ -1868,31 +1868,31 @@ namespace SecureBackupLibrary
 
                     if (i < parts.Length - 1)
                     {
-                        int isInt=0;
+                        int offset=0;
                         string value = parts[i + 1].ToUpper();
                         if (value.Length >= 2)
                         {
                             // The number is everything before the last letter. A failed parse
                             // leaves 0, and 0 skips the tag.
-                            int.TryParse(value.Substring(0, value.Length -1), out isInt);
-                            if (isInt != 0)
+                            int.TryParse(value.Substring(0, value.Length -1), out offset);
+                            if (offset != 0)
                             {
                                 if (value.EndsWith("Y"))
                                 {
-                                    fromDate = fromDate.AddYears(-isInt);
+                                    fromDate = fromDate.AddYears(-offset);
                                     // The tag is rebuilt from the parsed number, so "[YEAR-01Y]"
                                     // is searched as "[YEAR-1Y]" and not found.
-                                    tag = "-" + isInt + "Y]";
+                                    tag = "-" + offset + "Y]";
                                 }
                                 else if (value.EndsWith("M"))
                                 {
-                                    fromDate = fromDate.AddMonths(-isInt);
-                                    tag = "-" + isInt + "M]";
+                                    fromDate = fromDate.AddMonths(-offset);
+                                    tag = "-" + offset + "M]";
                                 }
                                 else if (value.EndsWith("D"))
                                 {
-                                    fromDate = fromDate.AddDays(-isInt);
-                                    tag = "-" + isInt + "D]";
+                                    fromDate = fromDate.AddDays(-offset);
+                                    tag = "-" + offset + "D]";
                                 }
                                 else
                                     continue;

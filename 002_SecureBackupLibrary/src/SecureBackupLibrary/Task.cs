@@ -710,34 +710,34 @@ namespace SecureBackupLibrary
                     case "InfoPing":
                     case "RemoteDiskInfo":
                     case "TestTaskLogState":
-                        string i = "";
-                        string n = "";
+                        string startMarker = "";
+                        string endMarker = "";
                         switch (ActionList[currentBackgroundAction].GetActionType())
                         {
-                            case "InfoCheckProcess": i = "Salto le prossime"; n = "azioni"; break;
-                            case "DiskInfo": i = "Salto le prossime"; n = "azioni"; break;
-                            case "InfoFile": i = "Salto le prossime"; n = "azioni"; break;
-                            case "FileCounter": i = "Salto le prossime"; n = "azioni"; break;
-                            case "InfoHTTP": i = "Salto le prossime"; n = "azioni"; break;
-                            case "InfoPing": i = "Salto le prossime"; n = "azioni"; break;
-                            case "RemoteDiskInfo": i = "Salto le prossime"; n = "azioni"; break;
-                            case "TestTaskLogState": i = "Salto le prossime"; n = "azioni"; break;
+                            case "InfoCheckProcess": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "DiskInfo": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "InfoFile": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "FileCounter": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "InfoHTTP": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "InfoPing": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "RemoteDiskInfo": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
+                            case "TestTaskLogState": startMarker = "Salto le prossime"; endMarker = "azioni"; break;
                         }
                         string r = ActionList[currentBackgroundAction][PARAM_LAST_RESULT].Value;
-                        if (r.Contains(i))
+                        if (r.Contains(startMarker))
                         {
                             string number = "";
                             string check = "";
-                            int j = r.IndexOf(i);
+                            int j = r.IndexOf(startMarker);
                             for (; j < r.Length; j++)
                             {
                                 if ('0' <= r[j] && r[j] <= '9') number += r[j];
                                 check += r[j];
-                                if (check.Contains(n)) break;
+                                if (check.Contains(endMarker)) break;
                             }
-                            int skipertId = 0;
-                            int.TryParse(number, out skipertId);
-                            currentBackgroundAction += 1 + skipertId;
+                            int actionsToSkip = 0;
+                            int.TryParse(number, out actionsToSkip);
+                            currentBackgroundAction += 1 + actionsToSkip;
                         }
                         else
                             currentBackgroundAction++;
@@ -784,7 +784,7 @@ namespace SecureBackupLibrary
                 // Counts the Summary log entries by level to build a line such as "Risultati: 1 …
                 // - 2 … - 5 …", critical first. An unknown level throws.
                 int i = LogList.Count;
-                int n = 0, r = 0, l = 0, k = 0;
+                int normalCount = 0, warningCount = 0, criticalCount = 0, k = 0;
                 for (int j = 0; j < i; j++)
                 {
                     Log LL = LogList[j];
@@ -792,17 +792,17 @@ namespace SecureBackupLibrary
                     {
                         switch (LL.Level)
                         {
-                            case ELogLevel_Level.Normal: n++; break;
-                            case ELogLevel_Level.Warning: r++; break;
-                            case ELogLevel_Level.Critical: l++; break;
+                            case ELogLevel_Level.Normal: normalCount++; break;
+                            case ELogLevel_Level.Warning: warningCount++; break;
+                            case ELogLevel_Level.Critical: criticalCount++; break;
                             default: throw new Exception(LL.Level + " non gestito");
                         }
                     }
                 }
                 string s = "";
-                if (l > 0) s += l + " " + Log.ToString(ELogLevel_Level.Critical, l > 1);
-                if (r > 0) s += (s != "" ? " - " : "") + r + " " + Log.ToString(ELogLevel_Level.Warning, r > 1);
-                if (n > 0) s += (s != "" ? " - " : "") + n + " " + Log.ToString(ELogLevel_Level.Normal, n > 1);
+                if (criticalCount > 0) s += criticalCount + " " + Log.ToString(ELogLevel_Level.Critical, criticalCount > 1);
+                if (warningCount > 0) s += (s != "" ? " - " : "") + warningCount + " " + Log.ToString(ELogLevel_Level.Warning, warningCount > 1);
+                if (normalCount > 0) s += (s != "" ? " - " : "") + normalCount + " " + Log.ToString(ELogLevel_Level.Normal, normalCount > 1);
                 s = "Risultati: " + s;
                 this[PARAM_LAST_RESULT].Value = s;
                 ((Parameter_DateTime)this[PARAM_LAST_EXECUTION]).Value_DateTime = DateTime.Now;
