@@ -65,8 +65,7 @@ namespace Dalnevia
         {
             //start at the index based on the lenght of the sting minus
             //the specified lenght and grab the rest of the string.
-            string result = param.Substring(param.Length - length, length);
-            return result;
+            return param.Substring(param.Length - length, length);
         }
 
         /// <summary>

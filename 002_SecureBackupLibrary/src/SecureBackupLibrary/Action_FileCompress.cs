@@ -1025,8 +1025,7 @@ namespace SecureBackupLibrary
         /// </summary>
         protected string ReplacePlaceholders(string originalText, DateTime date)
         {
-            string fileName = FileSupport.ReplacePlaceholders(originalText, date);
-            return fileName;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
 
         /// <summary>
@@ -1035,8 +1034,7 @@ namespace SecureBackupLibrary
         /// </summary>
         protected string ReplacePlaceholders(string originalText, string subFolder)
         {
-            string fileName = originalText.Replace(PLACEHOLDER_SUBFOLDER, subFolder);
-            return fileName;
+            return originalText.Replace(PLACEHOLDER_SUBFOLDER, subFolder);
         }
 
         /// <summary>
@@ -1051,8 +1049,7 @@ namespace SecureBackupLibrary
             // This removes every occurrence of the base path, not just the prefix. That makes no
             // difference for a first-level folder that is directly under its base.
             string subFolder = fullSubFolder.Replace(baseFolder, "");
-            string fileName = originalText.Replace(PLACEHOLDER_SUBFOLDER, subFolder);
-            return fileName;
+            return originalText.Replace(PLACEHOLDER_SUBFOLDER, subFolder);
         }
         #endregion ReplaceHolders
 

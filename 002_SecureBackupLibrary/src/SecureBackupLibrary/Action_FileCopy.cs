@@ -555,8 +555,7 @@ namespace SecureBackupLibrary
         /// </summary>
         protected String ReplacePlaceholders(String originalText, DateTime date)
         {
-            String result = FileSupport.ReplacePlaceholders(originalText, date);
-            return result;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
     }
 }

@@ -412,9 +412,7 @@ namespace SecureBackupLibrary
         /// </summary>
         protected string ReplacePlaceholders(string originalText, DateTime date)
         {
-            string result = FileSupport.ReplacePlaceholders(originalText, date);
-            
-            return result;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
 
     }

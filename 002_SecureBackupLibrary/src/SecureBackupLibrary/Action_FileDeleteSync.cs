@@ -315,11 +315,7 @@ namespace SecureBackupLibrary
 
         protected string ReplacePlaceholders(string originalText, DateTime date)
         {
-            string result;
-
-            result = FileSupport.ReplacePlaceholders(originalText, date);
-
-            return result;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
     }
 }

@@ -318,8 +318,7 @@ namespace SecureBackupLibrary {
         /// <param name="date">Data da usare come riferimento</param>
         /// <returns>Testo dopo la sostituzuone dei placeholdes (per date ecc.)</returns>
         protected string ReplacePlaceholders(string originalText, DateTime date) {
-            string toReturn = FileSupport.ReplacePlaceholders(originalText, date);
-            return toReturn;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
     }
 }

@@ -422,11 +422,10 @@ namespace SecureBackupLibrary
         /// <returns></returns>
         protected string ReplacePlaceholders(string originalText, DateTime date)
         {
-            string destText = SecureBackupLibrary.FileSupport.ReplacePlaceholders(originalText, date);
             //
             // Ritorno il risultato
             //
-            return destText;
+            return SecureBackupLibrary.FileSupport.ReplacePlaceholders(originalText, date);
         }
 
         /// <summary>
@@ -436,11 +435,10 @@ namespace SecureBackupLibrary
         /// <returns></returns>
         protected string ReplacePlaceholders(string originalText, ELogLevel_Level logLevel)
         {
-            string destText = originalText.Replace(PLACEHOLDER_MAX_LOG_LEVEL, Log.ToString(logLevel));
             //
             // Ritorno il risultato
             //
-            return destText;
+            return originalText.Replace(PLACEHOLDER_MAX_LOG_LEVEL, Log.ToString(logLevel));
         }
 
 

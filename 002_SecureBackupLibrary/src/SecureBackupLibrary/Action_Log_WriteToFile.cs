@@ -267,8 +267,7 @@ namespace SecureBackupLibrary
         // Sostituisce i placeholders (es.: [YEAR]) nei percorsi e file con l'anno/mese/ecc corrispondenti
         protected string ReplacePlaceholders(string originalText, DateTime date)
         {
-            string destText = FileSupport.ReplacePlaceholders(originalText, date);
-            return destText;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
 
 

@@ -371,8 +371,7 @@ namespace SecureBackupLibrary
 
         protected string ReplacePlaceholders(string originalText, DateTime date)
         {
-            string modText = FileSupport.ReplacePlaceholders(originalText, date);
-            return modText;
+            return FileSupport.ReplacePlaceholders(originalText, date);
         }
 
     }

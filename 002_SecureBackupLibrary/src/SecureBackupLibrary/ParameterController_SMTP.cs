@@ -49,8 +49,7 @@ namespace SecureBackupLibrary
 		}
 		public string CheckValue()
 		{
-			string s = "";
-			return s;
+			return "";
 		}
 		public string GetValue()
 		{
