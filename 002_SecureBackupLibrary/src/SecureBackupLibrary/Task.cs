@@ -159,8 +159,8 @@ namespace SecureBackupLibrary
             sb.AppendLine(this[PARAM_LAST_START].Value + "|" + this[PARAM_LAST_EXECUTION].Value + "|" + this[PARAM_LAST_RESULT].Value+"|PID:"+Process.GetCurrentProcess().Id);
             for (int i = 0; i < ActionList.Count; i++)
             {
-                Action__Base aa=ActionList[i];
-                sb.AppendLine(aa.GetActionType() + "|" + aa[PARAM_LAST_RESULT].Value);
+                Action__Base action = ActionList[i];
+                sb.AppendLine(action.GetActionType() + "|" + action[PARAM_LAST_RESULT].Value);
             }
             try
             {
